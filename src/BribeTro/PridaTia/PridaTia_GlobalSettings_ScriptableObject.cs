@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace BribeTro.PridaTia
+{
+    public class PridaTia_GlobalSettings_ScriptableObject : ScriptableObject
+    {
+
+    } // class
+} // namespace

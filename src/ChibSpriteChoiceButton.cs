@@ -1,0 +1,52 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+// This component holds data for a button that displays a sprite and reports its sprite name when clicked.
+[RequireComponent(typeof(Button))]
+[RequireComponent(typeof(Image))]
+[RequireComponent(typeof(Outline))]
+public class ChibSpriteChoiceButton : MonoBehaviour
+{
+    private string spriteName; // Name of the sprite
+    private PlayerJoinUi playerJoinUi; // Reference to the player join menu
+    [SerializeField] private Outline outline; // Outline for highlighting
+
+    public void Initialize(string spriteName, PlayerJoinUi playerJoinUi)
+    {
+        this.spriteName = spriteName;
+        this.playerJoinUi = playerJoinUi;
+
+        // Retrieve the SpriteSheetAsset using the sprite name
+        SpriteSheetAsset spriteSheetAsset = ServiceLocator.Get<ISpriteSheetService>().GetSpriteAsset(spriteName);
+        
+        // The button keeps its default image unless the asset has rows and its third row is
+        // non-empty; the displayed frame is row 1, column 1.
+        if (spriteSheetAsset != null && spriteSheetAsset.sprites != null 
+            && spriteSheetAsset.sprites.Length > 0 && spriteSheetAsset.sprites[2].Length > 0)
+        {
+            GetComponent<Image>().sprite = spriteSheetAsset.sprites[1][1];
+        }
+        else
+        {
+            Debug.LogWarning("Sprite asset not found or empty for: " + spriteName);
+        }
+
+        // Each call adds another listener, so initializing the same button twice reports the
+        // selection twice per click.
+        GetComponent<Button>().onClick.AddListener(OnClicked); // Attach click event listener
+    }
+
+    void OnClicked()
+    {
+        playerJoinUi.OnSpriteSelected(spriteName); // Notify player menu of selection
+    }
+
+    /// <summary>
+    /// Selection is shown only by toggling the outline; the sprite itself is unchanged.
+    /// </summary>
+    public void SetSelected(bool selected)
+    {
+        GetComponent<Outline>().enabled = selected;
+    }
+    
+}
