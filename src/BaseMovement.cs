@@ -245,13 +245,13 @@ public class BaseMovement : BaseEntity, IMovement // a moving entity in the worl
         Mathf.Sin(transform.eulerAngles.y * Mathf.Deg2Rad),
         Mathf.Cos(transform.eulerAngles.y * Mathf.Deg2Rad)
       );
-      // If moving, Walk or Carry
-      animated.SetAnimation(grabber && grabber.isCarryingObject ? Pose.Carry : Pose.Walk);
+      // If moving, Walk or CarryWalk
+      animated.SetAnimation(grabber && grabber.isCarryingObject ? Pose.CarryWalk : Pose.Walk);
     }
     else if (isGrounded)
     {
-      // If not moving and on the ground, Idle or Hold
-      animated.SetAnimation(grabber && grabber.isCarryingObject ? Pose.Hold : Pose.Idle);
+      // If not moving and on the ground, Stand or CarryStand
+      animated.SetAnimation(grabber && grabber.isCarryingObject ? Pose.CarryStand : Pose.Stand);
     }
     else 
     {

@@ -32,7 +32,9 @@ public class ChibAnimated : ChibSprite, IAnimated
             { Pose.Throw1Handed, new int[] { 16 } },
 
             { Pose.Dancing, new int[] { 0, 1, 16, 15, 0, 2, 9, 11, 1 } },
-            { Pose.Cheering, new int[] { 0, 1, 8, 15 } }        
+            { Pose.Cheering, new int[] { 0, 1, 8, 15 } },
+            { Pose.BlockLeft, new int[] { 6 } },
+            { Pose.BlockRight, new int[] { 6 } }
     };
 
     [SerializeField] private float frameRate = 6;

@@ -15,6 +15,7 @@ public class ChibSpriteChoiceButton : MonoBehaviour
     {
         this.spriteName = spriteName;
         this.playerJoinUi = playerJoinUi;
+        gameObject.name = spriteName; // PlayerJoinUi highlights the button named after the sprite
 
         // Retrieve the SpriteSheetAsset using the sprite name
         SpriteSheetAsset spriteSheetAsset = ServiceLocator.Get<ISpriteSheetService>().GetSpriteAsset(spriteName);

@@ -42,5 +42,7 @@ public enum Pose
     Throw2Handed,
     Throw1Handed,
     Dancing,
-    Cheering
+    Cheering,
+    BlockLeft,
+    BlockRight
 }

@@ -30,7 +30,7 @@ public class SpellCaster : MonoBehaviour
   public Action<BaseSpell> OnSpellCast;
 
   public Action<SpellCaster, BaseSpell, BaseEntity> OnSpellLanded;
-  public static event Action<SpellCaster, BaseSpell, BaseEntity> OnGlobalSpellLanded;
+  public static Action<SpellCaster, BaseSpell, BaseEntity> OnGlobalSpellLanded;
 
   void Start()
   {

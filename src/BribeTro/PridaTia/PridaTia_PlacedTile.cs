@@ -615,17 +615,17 @@ namespace BribeTro.PridaTia
             {
                 if (usedTileState.hasCollider)
                 {
-                    // Every collider mode other than NoCollider counts as having a collider.
-                    returnValue = (usedTileState.GetUsedColliderMode() == PridaTia_TileDefinition.ColliderMode.NoCollider) ? false : true;
+                    // Every collider mode other than None counts as having a collider.
+                    returnValue = (usedTileState.GetUsedColliderMode() == PridaTia_TileDefinition.ColliderMode.None) ? false : true;
                 }
                 else
                 {
-                    returnValue = (this.GetTileDefinition(tilesetPalette).meshConfig.colliderMode == PridaTia_TileDefinition.ColliderMode.NoCollider) ? false : true;
+                    returnValue = (this.GetTileDefinition(tilesetPalette).meshConfig.colliderMode == PridaTia_TileDefinition.ColliderMode.None) ? false : true;
                 }
             }
             else
             {
-                returnValue = (this.GetTileDefinition(tilesetPalette).meshConfig.colliderMode == PridaTia_TileDefinition.ColliderMode.NoCollider) ? false: true;
+                returnValue = (this.GetTileDefinition(tilesetPalette).meshConfig.colliderMode == PridaTia_TileDefinition.ColliderMode.None) ? false: true;
             }
 
             return returnValue;

@@ -239,7 +239,6 @@ namespace BribeTro.PridaTia
                 if (chunk != null && tileToEdit.isFull)
                 {
                     tileToEdit.customAttributes = newAttributes;
-                    chunk.placedTilesInChunk.Add(tileToEdit.indexInChunk);
                     SolveRuleTileGroup(tileToEdit, theTilePalette, rebuildChunk, tilemapTransform);
                     if (rebuildChunk)
                     {
@@ -944,9 +943,9 @@ namespace BribeTro.PridaTia
             }
 
             // In the editor the mesh data is always recomputed. In a player it is recomputed only
-            // when the combined rule indices changed.
+            // when the combined rule indices changed, or when a fresh tile has no mesh data yet.
             if ((theTileToEdit.indexOfRuleState + theTileToEdit.indexOfRuleSubTile != prevRuleState) ||
-                Application.isEditor)
+                Application.isEditor || theTileToEdit.usedMeshesIndices == null)
             {
                 // When no variation supplied a mesh, the tile definition's own mesh list is used.
                 // The rule indices (-1, -1) mark that case.

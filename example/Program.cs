@@ -1,0 +1,135 @@
+// The start: plays Unity's part for the game's scenes. It loads a scene (built in code by Scenes, as Unity would load it
+// from a scene file), then reads commands from standard input, one a line, and runs the player loop for them.
+using System;
+using System.Collections;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using Unity.Netcode;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class Program
+{
+    public static void Main(string[] args)
+    {
+        Start(args);
+        for (string line; (line = Console.ReadLine()) != null;) Run(line);
+    }
+
+    /// <summary>Loads the scene named by --scene (the arena by default), as Unity does at start.</summary>
+    public static void Start(params string[] args)
+    {
+        Engine.Args = args;
+        int at = Array.IndexOf(args, "--scene");
+        Engine.SceneBuilder = Scenes.Build;
+        SceneManager.LoadScene(at >= 0 && at + 1 < args.Length ? args[at + 1] : "Arena");
+    }
+
+    public static void Run(string line)
+    {
+        string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (w.Length == 0 || w[0].StartsWith("#")) return;
+        string Rest(int from) => string.Join(" ", w.Skip(from));
+        switch (w[0])
+        {
+            case "frames": Engine.Frames(int.Parse(w[1])); break;
+            case "move": UnityEngine.InputSystem.Keyboard.Move(F(w[1]), F(w[2])); break;
+            case "press": UnityEngine.InputSystem.Keyboard.Press(w[1]); break;
+            case "release": UnityEngine.InputSystem.Keyboard.Release(w[1]); break;
+            case "key": Input.PressKey(Enum.Parse<KeyCode>(w[1], true)); break;
+            case "mouse" when w[1] == "move": Input.MoveMouse(F(w[2]), F(w[3])); break;
+            case "mouse": Input.SetMouseButton(int.Parse(w[2]), w[1] == "down"); break;
+            case "type": Find(w[1]).GetComponent<TMP_InputField>().text = Rest(2); break;
+            case "click": Find(w[1]).GetComponent<Button>().onClick.Invoke(); break;
+            case "connect":
+                ulong id = NetworkManager.Singleton.ConnectRemoteClient();
+                Console.WriteLine((NetworkManager.Singleton.ConnectedClients.ContainsKey(id) ? "connected client " : "refused client ") + id);
+                break;
+            case "disconnect": NetworkManager.Singleton.DisconnectClient(ulong.Parse(w[1])); break;
+            case "as": NetworkManager.Singleton.RunAsClient(ulong.Parse(w[1]), () => CallMethod(Find(w[2]), w[3], w[4], w.Skip(5).ToArray())); break;
+            case "write": NetworkManager.Singleton.RunAsClient(ulong.Parse(w[1]), () => WriteVariable(Find(w[2]), w[3], w[4], w.Skip(5).ToArray())); break;
+            case "show": foreach (var root in SceneRoots()) Show(root.transform, ""); break;
+            case "inspect": Inspect(Find(w[1])); break;
+            default:
+                if (!TileMapScene.Command(w)) Console.WriteLine("unknown command: " + line);
+                break;
+        }
+    }
+
+    private static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+
+    private static GameObject Find(string name) =>
+        SceneRoots().SelectMany(r => r.GetComponentsInChildren<Transform>(true)).Select(t => t.gameObject).FirstOrDefault(g => g.name == name)
+        ?? throw new ArgumentException("no object named " + name);
+
+    private static GameObject[] SceneRoots() =>
+        UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsSortMode.None).Where(g => g.transform.parent == null).ToArray();
+
+    // Runs a component's method with arguments parsed to its parameter types (a ServerRpc, as the client given to `as`).
+    private static void CallMethod(GameObject go, string component, string method, string[] args)
+    {
+        var c = go.GetComponents<Component>().First(x => x.GetType().Name == component);
+        var m = c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).First(x => x.Name == method);
+        var ps = m.GetParameters();
+        m.Invoke(c, ps.Select((p, i) => i < args.Length ? Parse(args[i], p.ParameterType) : p.DefaultValue).ToArray());
+    }
+
+    private static void WriteVariable(GameObject go, string component, string field, string[] args)
+    {
+        var c = go.GetComponents<Component>().First(x => x.GetType().Name == component);
+        object variable = c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(c);
+        var value = variable.GetType().GetProperty("Value");
+        value.SetValue(variable, Parse(string.Join(" ", args), value.PropertyType));
+    }
+
+    private static object Parse(string s, Type t)
+    {
+        if (t.IsEnum) return Enum.Parse(t, s);
+        if (t == typeof(string)) return s;
+        if (t == typeof(Vector3)) { var v = s.Split(' ').Select(F).ToArray(); return new Vector3(v[0], v[1], v[2]); }
+        return Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
+    }
+
+    // The hierarchy: names, tags, positions, active state, UI texts and highlights.
+    private static void Show(Transform t, string indent)
+    {
+        var go = t.gameObject;
+        string extra = string.Concat(go.GetComponents<Component>().Select(c => c switch
+        {
+            TMP_InputField f => $" input=\"{f.text}\"",
+            TMP_Text x => $" text=\"{x.text}\"",
+            Text x => $" text=\"{x.text}\"",
+            Outline o => o.enabled ? " outline=on" : "",
+            _ => ""
+        }));
+        Console.WriteLine($"{indent}{go.name} [{go.tag}] {t.position}{(go.activeSelf ? "" : " (inactive)")}{extra}");
+        foreach (Transform child in t) Show(child, indent + "  ");
+    }
+
+    // The Inspector: each component's serialized fields.
+    private static void Inspect(GameObject go)
+    {
+        Console.WriteLine($"{go.name} [{go.tag}] position {go.transform.position} euler {go.transform.eulerAngles}");
+        foreach (var c in go.GetComponents<Component>())
+        {
+            Console.WriteLine("  " + c.GetType().Name + (c is Behaviour b && !b.enabled ? " (disabled)" : ""));
+            for (var t = c.GetType(); t != null && t.Assembly != typeof(Component).Assembly; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (f.IsPublic && !f.IsNotSerialized || f.GetCustomAttribute<SerializeField>() != null || f.FieldType.Name.StartsWith("NetworkVariable"))
+                        Console.WriteLine($"    {f.Name}: {Describe(f.GetValue(c))}");
+        }
+    }
+
+    private static string Describe(object v) => v switch
+    {
+        null => "null",
+        UnityEngine.Object o => o ? o.name : "null",
+        string s => s,
+        IEnumerable e => "[" + string.Join(", ", e.Cast<object>().Select(Describe)) + "]",
+        _ when v.GetType().Name.StartsWith("NetworkVariable") => Describe(v.GetType().GetProperty("Value").GetValue(v)),
+        _ => v.ToString()
+    };
+}
