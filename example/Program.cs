@@ -43,7 +43,7 @@ public static class Program
             case "mouse" when w[1] == "move": Input.MoveMouse(F(w[2]), F(w[3])); break;
             case "mouse": Input.SetMouseButton(int.Parse(w[2]), w[1] == "down"); break;
             case "type": Find(w[1]).GetComponent<TMP_InputField>().text = Rest(2); break;
-            case "click": Find(w[1]).GetComponent<Button>().onClick.Invoke(); break;
+            case "click": Find(Rest(1)).GetComponent<Button>().onClick.Invoke(); break;
             case "connect":
                 ulong id = NetworkManager.Singleton.ConnectRemoteClient();
                 Console.WriteLine((NetworkManager.Singleton.ConnectedClients.ContainsKey(id) ? "connected client " : "refused client ") + id);
@@ -51,7 +51,7 @@ public static class Program
             case "disconnect": NetworkManager.Singleton.DisconnectClient(ulong.Parse(w[1])); break;
             case "as": NetworkManager.Singleton.RunAsClient(ulong.Parse(w[1]), () => CallMethod(Find(w[2]), w[3], w[4], w.Skip(5).ToArray())); break;
             case "write": NetworkManager.Singleton.RunAsClient(ulong.Parse(w[1]), () => WriteVariable(Find(w[2]), w[3], w[4], w.Skip(5).ToArray())); break;
-            case "show": foreach (var root in SceneRoots()) Show(root.transform, ""); break;
+            case "show": foreach (var root in SceneRoots().Where(r => (r.hideFlags & HideFlags.HideInHierarchy) == 0)) Show(root.transform, ""); break;
             case "inspect": Inspect(Find(w[1])); break;
             default:
                 if (!TileMapScene.Command(w)) Console.WriteLine("unknown command: " + line);
@@ -106,7 +106,8 @@ public static class Program
             _ => ""
         }));
         Console.WriteLine($"{indent}{go.name} [{go.tag}] {t.position}{(go.activeSelf ? "" : " (inactive)")}{extra}");
-        foreach (Transform child in t) Show(child, indent + "  ");
+        foreach (Transform child in t)
+            if ((child.gameObject.hideFlags & HideFlags.HideInHierarchy) == 0) Show(child, indent + "  ");
     }
 
     // The Inspector: each component's serialized fields.
@@ -118,7 +119,7 @@ public static class Program
             Console.WriteLine("  " + c.GetType().Name + (c is Behaviour b && !b.enabled ? " (disabled)" : ""));
             for (var t = c.GetType(); t != null && t.Assembly != typeof(Component).Assembly; t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (f.IsPublic && !f.IsNotSerialized || f.GetCustomAttribute<SerializeField>() != null || f.FieldType.Name.StartsWith("NetworkVariable"))
+                    if ((f.IsPublic && !f.IsNotSerialized || f.GetCustomAttribute<SerializeField>() != null || f.FieldType.Name.StartsWith("NetworkVariable")) && !typeof(Delegate).IsAssignableFrom(f.FieldType))
                         Console.WriteLine($"    {f.Name}: {Describe(f.GetValue(c))}");
         }
     }

@@ -7,7 +7,7 @@ using UnityEngine;
 public class ChibSprite : MonoBehaviour
 {
     /// <summary>
-    /// Shown from Start when nothing else gave the character a sheet by then.
+    /// The sheet shown; Start shows it when nothing else gave the character a sheet by then.
     /// </summary>
     [SerializeField] private string spriteSheetName = "default";
 
@@ -81,6 +81,7 @@ public class ChibSprite : MonoBehaviour
             return false;
         }
         spriteSheet = asset;
+        this.spriteSheetName = spriteSheetName;
         SetSprite(frameIndex);
         return true;
     }

@@ -67,7 +67,7 @@ namespace UnityEngine
             float feet = body.min.y;
             body.center += motion;
             float top = Physics.GroundTop(gameObject, this, body, feet + StepOffset);
-            isGrounded = body.min.y <= top;
+            isGrounded = body.min.y <= top + 1e-4f; // float dust from standing on the top must not unground a Move(zero)
             if (isGrounded)
             {
                 motion.y += top - body.min.y;

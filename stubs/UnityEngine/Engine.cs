@@ -334,7 +334,8 @@ namespace UnityEngine
             }
             if (vt.IsSerializable && vt.Assembly != typeof(object).Assembly || vt.Assembly == stubAssembly && !(v is IEnumerable))
             {
-                var copy = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(vt);
+                var copy = vt.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
+                    ? Activator.CreateInstance(vt, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(vt);
                 CopyFields(v, copy, map);
                 result = copy;
                 return true;
