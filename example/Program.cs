@@ -90,6 +90,14 @@ public static class Program
         if (t.IsEnum) return Enum.Parse(t, s);
         if (t == typeof(string)) return s;
         if (t == typeof(Vector3)) { var v = s.Split(' ').Select(F).ToArray(); return new Vector3(v[0], v[1], v[2]); }
+        if (t.GetMethod("op_Implicit", new[] { typeof(string) }) is MethodInfo fromString) return fromString.Invoke(null, new object[] { s });
+        if (s.Contains('=')) // a struct, as FIELD=VALUE pairs
+        {
+            object value = Activator.CreateInstance(t);
+            foreach (var pair in s.Split(' ').Select(p => p.Split('=', 2)))
+                t.GetField(pair[0]).SetValue(value, Parse(pair[1], t.GetField(pair[0]).FieldType));
+            return value;
+        }
         return Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
     }
 

@@ -67,7 +67,8 @@ namespace UnityEngine
             float feet = body.min.y;
             body.center += motion;
             float top = Physics.GroundTop(gameObject, this, body, feet + StepOffset);
-            isGrounded = body.min.y <= top + 1e-4f; // float dust from standing on the top must not unground a Move(zero)
+            // Grounded when the move pressed down onto a top (float dust allowed) or sank into one: a Move(zero) ungrounds.
+            isGrounded = body.min.y <= top + (motion.y < 0 ? 1e-4f : -1e-4f);
             if (isGrounded)
             {
                 motion.y += top - body.min.y;
