@@ -56,7 +56,8 @@ public static class Scenes
                 break;
             default: throw new System.ArgumentException("No scene named " + sceneName);
         }
-        foreach (var root in roots) root.SetActive(true);
+        // Cameras first, so the objects that wake after them find Camera.main (BillboardEffect takes it in OnEnable).
+        foreach (var root in roots.OrderBy(r => r.GetComponent<Camera>() == null)) root.SetActive(true);
     }
 
     // The networked arena: network manager, the bootstrap with its object manager (and score tracker and leaderboard

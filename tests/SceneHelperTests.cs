@@ -1,0 +1,70 @@
+using System.Reflection;
+using Unity.Netcode;
+using UnityEngine;
+using Xunit;
+
+public class SceneHelperTests : SceneTest
+{
+    [Fact]
+    public void TestScenesPoseButtonsFallBackAndRandomSpriteAndTheHostsPlayerIsNamed()
+    {
+        Random.InitState(1); // Random Sprite may draw the sheet already shown: this seed does not
+        Start("--scene", "TestAppearance");
+        var character = Find("Character").GetComponent<ChibAnimated>();
+        Pose CurrentPose() => (Pose)typeof(ChibAnimated).GetField("currentPose", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(character);
+        Run("frames 2\nclick PunchButton\nframes 20");
+        Assert.Equal(Pose.Punch, CurrentPose());
+        Run("frames 10");
+        Assert.Equal(Pose.Stand, CurrentPose()); // after 0.5 s
+        Assert.Equal("default", character.GetComponentInChildren<SpriteRenderer>().sprite.texture.name);
+        Run("click Random SpriteButton\nframes 1");
+        Assert.NotEqual("default", character.GetComponentInChildren<SpriteRenderer>().sprite.texture.name);
+
+        Start("--scene", "TestNetworkBasic", "--tags", "Host");
+        Run("frames 2");
+        Assert.Equal(0ul, Find("HostPlayer").GetComponent<NetworkObject>().OwnerClientId);
+    }
+
+    [Fact]
+    public void SceneHelpersTeleportOnceHideRemoveDrawGizmosAndFindOrFitColliders()
+    {
+        Start("--scene", "TestBrains");
+        GameObject brawler = Find("Brawler"), player = Find("Player"), crate = Find("Crate"), ledge = Find("Ledge");
+        var teleport = brawler.AddComponent<OverrideCharacterLocation>();
+        crate.AddComponent<InvisibleOnStart>();
+        ledge.AddComponent<RemoveOnStart>();
+        player.AddComponent<OriginVisualizer>();
+        player.AddComponent<PointingDirectionGizmo>();
+        Run("frames 2");
+        Assert.False(crate.activeSelf);
+        Assert.True(ledge == null);
+        Vector3 at = player.transform.position, start = at + Vector3.up;
+        Assert.Contains($"Sphere {at} 0.1 {Color.red}", Gizmos.Recorded);
+        Assert.Contains($"Line {start} {start + player.transform.forward} {Color.cyan}", Gizmos.Recorded);
+        Assert.Equal(4, Gizmos.Recorded.Count); // the dot, the arrow's line and its two head lines
+
+        (teleport.x, teleport.y, teleport.z, teleport.overridePosition) = (-2, 0, -4, true);
+        Run("frames 1");
+        Assert.Equal(new Vector3(-2, 0, -4), brawler.GetComponent<MoveNonPlayer>().destination);
+        Assert.True(Vector3.Distance(new Vector3(-2, 0, -4), brawler.transform.position) < 0.1f && !teleport.overridePosition);
+        Run("frames 10");
+        Assert.Single(Log, l => l.Contains("Overridden position to"));
+
+        Assert.Equal(new[] { Find("Camera"), player }, Utils.GetObjectsByTags("MainCamera", null, "", "Player"));
+        var controller = player.GetComponent<CharacterController>();
+        BoxCollider box = Utils.CreateMatchingBoxCollider(controller);
+        Assert.Equal((new Vector3(0, 1, 0), new Vector3(1, 2, 1)), (box.center, box.size));
+        Assert.Same(box, Utils.CreateMatchingBoxCollider(controller, true)); // resized, not added again
+        Assert.Equal((new Vector3(0, 0.05f, 0), new Vector3(1, 0.1f, 1)), (box.center, box.size));
+    }
+
+    [Fact]
+    public void AMissingServiceLogsAnErrorAndGivesDefault()
+    {
+        ServiceLocator.Initialize();
+        ServiceLocator.Current.Register<ISpriteLoader>(new SpriteLoaderFromResources());
+        Assert.Null(ServiceLocator.Get<IScoreTracker>());
+        Assert.True(Logged("[Error] [ServiceLocator] Missing service: IScoreTracker"));
+        Assert.True(Logged("Registered: ISpriteLoader"));
+    }
+}
