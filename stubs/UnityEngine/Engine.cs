@@ -20,7 +20,6 @@ namespace UnityEngine
         internal static readonly List<Object> pendingDestroy = new List<Object>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<Invocation> invokes = new List<Invocation>();
-        private static readonly List<(Object target, float time)> delayedDestroy = new List<(Object, float)>();
         private static readonly HashSet<Component> awoken = new HashSet<Component>(), started = new HashSet<Component>();
         internal static int buildingAsset, suspendAwake;
         private static double fixedAccumulator;
@@ -51,8 +50,6 @@ namespace UnityEngine
             PlayerLoop.current.updateDelegate?.Invoke();
             Gizmos.Recorded.Clear();
             CallAll("OnDrawGizmos");
-            foreach (var (target, _) in delayedDestroy.Where(d => d.time <= Time.time).ToList()) pendingDestroy.Add(target);
-            delayedDestroy.RemoveAll(d => d.time <= Time.time);
             foreach (var o in pendingDestroy.ToList()) DestroyNow(o);
             pendingDestroy.Clear();
             StepCoroutines(true);
@@ -62,7 +59,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (var go in objects.Where(g => !g.isAsset && g.transform.parent is null).ToList()) DestroyNow(go);
-            pendingDestroy.Clear(); delayedDestroy.Clear(); coroutines.Clear(); invokes.Clear();
+            pendingDestroy.Clear(); coroutines.Clear(); invokes.Clear();
             FrameCount = 0; Time.time = 0; fixedAccumulator = 0;
             PlayerLoop.current = PlayerLoop.GetDefaultPlayerLoop();
             Input.Reset();
@@ -75,8 +72,6 @@ namespace UnityEngine
             if (typeof(T) == typeof(GameObject)) return LiveObjects().Cast<T>();
             return LiveObjects().SelectMany(g => g.components).Where(c => !c.destroyed).OfType<T>().ToList();
         }
-
-        internal static void DestroyLater(Object o, float delay) => delayedDestroy.Add((o, Time.time + delay));
 
         // ---- lifecycle ----
 

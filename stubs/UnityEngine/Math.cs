@@ -203,11 +203,6 @@ namespace UnityEngine
     {
         public float m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33;
 
-        public float this[int row, int column]
-        {
-            get => Cells()[row * 4 + column];
-        }
-
         private float[] Cells() => new[] { m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33 };
 
         public static Matrix4x4 identity => new Matrix4x4 { m00 = 1, m11 = 1, m22 = 1, m33 = 1 };
@@ -286,8 +281,6 @@ namespace UnityEngine
         public Vector3 size { get => extents * 2f; set => extents = value * 0.5f; }
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
-        public bool Intersects(Bounds o) => min.x <= o.max.x && max.x >= o.min.x && min.y <= o.max.y && max.y >= o.min.y && min.z <= o.max.z && max.z >= o.min.z;
-        public void Encapsulate(Vector3 p) { Vector3 lo = Vector3.Min(min, p), hi = Vector3.Max(max, p); center = (lo + hi) * 0.5f; extents = (hi - lo) * 0.5f; }
         public override string ToString() => $"Center: {center}, Extents: {extents}";
     }
 
@@ -302,13 +295,10 @@ namespace UnityEngine
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
-        public static float Sqrt(float f) => (float)Math.Sqrt(f);
         public static float Floor(float f) => (float)Math.Floor(f);
         public static float Ceil(float f) => (float)Math.Ceiling(f);
         public static float Round(float f) => (float)Math.Round(f);
         public static int RoundToInt(float f) => (int)Math.Round(f);
-        public static int FloorToInt(float f) => (int)Math.Floor(f);
-        public static float Min(float a, float b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
         public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
         public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
@@ -320,23 +310,6 @@ namespace UnityEngine
             float delta = Repeat(b - a, 360);
             if (delta > 180) delta -= 360;
             return a + delta * Clamp01(t);
-        }
-        public static float PerlinNoise(float x, float y)
-        {
-            // Plain 2D gradient noise in 0..1.
-            int xi = (int)Math.Floor(x), yi = (int)Math.Floor(y);
-            float xf = x - xi, yf = y - yi, u = Fade(xf), v = Fade(yf);
-            float n00 = Grad(xi, yi, xf, yf), n10 = Grad(xi + 1, yi, xf - 1, yf), n01 = Grad(xi, yi + 1, xf, yf - 1), n11 = Grad(xi + 1, yi + 1, xf - 1, yf - 1);
-            float nx0 = n00 + (n10 - n00) * u, nx1 = n01 + (n11 - n01) * u;
-            return Clamp01((nx0 + (nx1 - nx0) * v) * 0.5f + 0.5f);
-        }
-        private static float Fade(float t) => t * t * t * (t * (t * 6 - 15) + 10);
-        private static float Grad(int ix, int iy, float dx, float dy)
-        {
-            uint h = (uint)(ix * 374761393 + iy * 668265263);
-            h = (h ^ (h >> 13)) * 1274126177;
-            double angle = (h & 0xFFFF) / 65536.0 * Math.PI * 2;
-            return (float)(Math.Cos(angle) * dx + Math.Sin(angle) * dy);
         }
     }
 

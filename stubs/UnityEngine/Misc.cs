@@ -124,7 +124,6 @@ namespace UnityEngine.LowLevel
     {
         internal static PlayerLoopSystem current;
         public static PlayerLoopSystem GetDefaultPlayerLoop() => new PlayerLoopSystem();
-        public static PlayerLoopSystem GetCurrentPlayerLoop() => current;
         public static void SetPlayerLoop(PlayerLoopSystem loop) => current = loop;
     }
 }
