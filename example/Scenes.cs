@@ -138,7 +138,7 @@ public static class Scenes
         var volume = Root("Volume");
         volume.AddComponent<Volume>().profile = profile;
         volume.AddComponent<DynamicFocus>().player = target;
-        Root("Floor", new Vector3(0, -0.5f, 0)).AddComponent<BoxCollider>().size = new Vector3(20, 1, 20);
+        Root("Floor", new Vector3(0, -0.5f, 0)).AddComponent<BoxCollider>().size = new Vector3(50, 1, 20);
         Root("Ledge", new Vector3(6, 0.4f, -5)).AddComponent<BoxCollider>().size = new Vector3(4, 0.8f, 4);
     }
 

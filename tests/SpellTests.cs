@@ -113,7 +113,7 @@ public class SpellTests : SceneTest
         Assert.Equal(new[] { "Ann 1", "Brawler 0" }, Rows()); // the punch landed and scored once
 
         Run("move -1 0\nframes 55\nmove 0 1\nframes 4\nmove 0 0\nframes 10\npress Interact\nframes 1\nrelease Interact\nframes 30");
-        Run("move -1 0\nframes 58\nmove 0 0\npress Interact\nframes 1\nrelease Interact\nframes 150"); // the crate is thrown off the edge
+        Run("move 0 -1\nframes 58\nmove 0 0\npress Interact\nframes 1\nrelease Interact\nframes 150"); // the crate is thrown off the edge
         Assert.Equal(new[] { "Ann 11", "Brawler 0" }, Rows());
 
         SceneManager.LoadScene("TestMovement", LoadSceneMode.Additive);
