@@ -79,7 +79,7 @@ public class AiSpellCaster : AiBaseRole
                     yield return StartCoroutine(MoveToIdealDistance());
 
                     // 3. Cast the spell
-                    debug += $"Casting {currentSpellType} on {currentTarget.name}.";
+                    if (currentTarget != null) debug += $"Casting {currentSpellType} on {currentTarget.name}.";
                     CastSpell();
 
                     // 4. Wait before next cast
@@ -154,7 +154,8 @@ public class AiSpellCaster : AiBaseRole
         // for Punch.
         while (Mathf.Abs(currentDistance - idealDistance) > 0.5f && Time.time - startTime < timeout)
         {
-            // The target may be destroyed during the wait, which makes this access throw.
+            // A target destroyed during the wait gives up this cast, and the brain holds still.
+            if (currentTarget == null) { aiBaseBrain.SetState(MovementState.HoldStill); yield break; }
             currentDistance = Vector3.Distance(transform.position, currentTarget.transform.position);
             yield return null;
         }

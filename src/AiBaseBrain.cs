@@ -84,7 +84,7 @@ public class AiBaseBrain : MonoBehaviour
 }
 
     public void UpdateState() {
-        // With no target the distance stays 0, so Follow would try to flee from a null target.
+        // With no target the distance stays 0, and Follow holds still.
         float distance = 0;
         if (target!=null){
             distance = Vector3.Distance(transform.position, target.transform.position);
@@ -94,7 +94,7 @@ public class AiBaseBrain : MonoBehaviour
             // E.g. with StandingClose, closer than 1.2 flees, farther than 2.5 approaches, and
             // anything between holds still.
             case MovementState.Follow:
-                if (distance < fleeFromIfCloserThan)
+                if (target!=null && distance < fleeFromIfCloserThan)
                 {
                     FleeFromState(target);
                 }

@@ -4,7 +4,7 @@ using UnityEngine.AI;
 
 public class AiBrainBrawler: AiBaseBrain {
 
-    private BrainState currentState;
+    private BrainState? currentState; // none until the first state is chosen, so that one takes effect
     
     [SerializeField, TextArea(2,5)] private string debug = "";
 

@@ -10,10 +10,12 @@ public class AiPatrol : AiBaseRole
     [SerializeField] private float locationChangeFrequencyRating = 50f;
     [SerializeField] private Vector3 patrolCenter;
     private MoveNonPlayer moveNonPlayer;
+    private AiBaseBrain brain;
 
     private void Awake()
     {
         moveNonPlayer = GetComponent<MoveNonPlayer>();
+        brain = GetComponent<AiBaseBrain>();
 
         if (moveNonPlayer == null)
         {
@@ -26,9 +28,11 @@ public class AiPatrol : AiBaseRole
 
     private void Update()
     {
-        // Set a new destination periodically
+        // Set a new destination periodically, or once the last one is reached (horizontally, as MoveNonPlayer stops)
+        Vector3 toDestination = moveNonPlayer.destination - transform.position;
+        toDestination.y = 0;
         if (UnityEngine.Random.value < (locationChangeFrequencyRating / 10) * 0.0001f // mostly from rate of this being called 
-        || moveNonPlayer.destination == Vector3.zero)
+        || toDestination.magnitude < moveNonPlayer.distanceToStop)
         {
             ChooseNewDestination();
         }
@@ -42,5 +46,6 @@ public class AiPatrol : AiBaseRole
         // by default.
         Vector3 newDestination = patrolCenter + new Vector3(randomPoint.x*xMultiplier, 0, randomPoint.y);
         moveNonPlayer.SetDestination(newDestination);
+        brain.GoToward(newDestination); // the brain re-checks its state each second, so Go keeps the walk going
     }
 }
