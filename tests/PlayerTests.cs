@@ -72,8 +72,8 @@ public class PlayerTests : SceneTest
     {
         GameObject player = Join(), crate = Find("Crate");
         var carryable = crate.GetComponent<Carryable>();
-        // Past the crate's left side, then turn back to face it (+x).
-        Run("move 0 1\nframes 20\nmove -1 0\nframes 40\nmove 1 0\nframes 2\nmove 0 0\nframes 20");
+        // Round to the crate's left side, then walk up against it (it is solid), facing it (+x).
+        Run("move -1 0\nframes 50\nmove 0 1\nframes 20\nmove 1 0\nframes 20\nmove 0 0\nframes 20");
         Run("press Interact\nframes 5");
         Assert.Equal(Pose.Kneel, PoseOf(player));
         Assert.False(carryable.isBeingCarried);

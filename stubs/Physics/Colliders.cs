@@ -56,7 +56,8 @@ namespace UnityEngine
         internal override Bounds LocalBounds => new Bounds(center, new Vector3(radius * 2, Mathf.Max(height, radius * 2), radius * 2));
 
         // Moves by motion and stands on the highest solid top under the footprint that the feet reach or pass,
-        // stepping up at most StepOffset; with nothing there it just moves (falls). No walls.
+        // stepping up at most StepOffset; with nothing there it just moves (falls). A solid side rising higher than
+        // StepOffset above the feet stops the move along x or z there, so the character slides along it.
         public CollisionFlags Move(Vector3 motion)
         {
             if (!enabled)
@@ -65,7 +66,10 @@ namespace UnityEngine
             }
             Bounds body = bounds;
             float feet = body.min.y;
-            body.center += motion;
+            motion.x = Physics.Blocked(gameObject, this, body, 0, motion.x, feet + StepOffset);
+            body.center += new Vector3(motion.x, 0, 0);
+            motion.z = Physics.Blocked(gameObject, this, body, 2, motion.z, feet + StepOffset);
+            body.center += new Vector3(0, motion.y, motion.z);
             float top = Physics.GroundTop(gameObject, this, body, feet + StepOffset);
             // Grounded when the move pressed down onto a top (float dust allowed) or sank into one: a Move(zero) ungrounds.
             isGrounded = body.min.y <= top + (motion.y < 0 ? 1e-4f : -1e-4f);

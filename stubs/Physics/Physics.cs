@@ -113,12 +113,8 @@ namespace UnityEngine
         internal static float GroundTop(GameObject self, Collider selfCollider, Bounds body, float maxTop)
         {
             float best = float.NegativeInfinity;
-            foreach (Collider c in Live())
+            foreach (Collider c in Solids(self, selfCollider))
             {
-                if (c.gameObject == self || c.isTrigger || c is CharacterController || ignored.Contains((selfCollider, c)))
-                {
-                    continue;
-                }
                 Bounds b = c.bounds;
                 if (b.min.x < body.max.x && b.max.x > body.min.x && b.min.z < body.max.z && b.max.z > body.min.z
                     && b.max.y <= maxTop && b.max.y > best)
@@ -128,6 +124,34 @@ namespace UnityEngine
             }
             return best;
         }
+
+        // move along axis (0 x, 2 z) cut short where body would enter the side of a solid collider whose top is above
+        // stepTop; a collider body already overlaps along axis does not stop it (so it can get out).
+        internal static float Blocked(GameObject self, Collider selfCollider, Bounds body, int axis, float move, float stepTop)
+        {
+            int across = 2 - axis;
+            foreach (Collider c in Solids(self, selfCollider))
+            {
+                Bounds b = c.bounds;
+                if (b.max.y <= stepTop || b.min.y >= body.max.y || b.min[across] >= body.max[across] || b.max[across] <= body.min[across])
+                {
+                    continue;
+                }
+                if (move > 0 && body.max[axis] <= b.min[axis] + 1e-4f)
+                {
+                    move = Math.Min(move, b.min[axis] - body.max[axis]);
+                }
+                else if (move < 0 && body.min[axis] >= b.max[axis] - 1e-4f)
+                {
+                    move = Math.Max(move, b.max[axis] - body.min[axis]);
+                }
+            }
+            return move;
+        }
+
+        // Solid colliders that can hold self up or stop it: not self's, not triggers, not characters, not ignored.
+        private static IEnumerable<Collider> Solids(GameObject self, Collider selfCollider) =>
+            Live().Where(c => c.gameObject != self && !c.isTrigger && !(c is CharacterController) && !ignored.Contains((selfCollider, c)));
 
         private static IEnumerable<Collider> Live() =>
             Object.FindObjectsByType<Collider>(FindObjectsSortMode.None).Where(c => c.enabled && c.gameObject.activeInHierarchy);
