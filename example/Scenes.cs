@@ -40,7 +40,16 @@ public static class Scenes
             case "TestSpellCasting": Offline<TestSpellCasting>("Offline/Brawler"); break;
             case "TestObjectGrabber": Offline<TestObjectGrabber>("Offline/Crate"); break;
             case "TestMovement": Offline<TestMovement>(); break;
-            case "TestBrains": Offline<TestBrains>("Offline/Brawler", "Offline/Crate"); break;
+            case "TestBrains":
+                Offline<TestBrains>("Offline/Brawler", "Offline/Crate");
+                // The level designer's helpers: a note only the editor shows, a hidden marker, the origin marked.
+                Root("EditorNote", new Vector3(-3, 0, -3)).AddComponent<RemoveOnStart>();
+                Root("HiddenMarker", new Vector3(3, 0, -3)).AddComponent<InvisibleOnStart>();
+                Root("OriginMarker").AddComponent<OriginVisualizer>();
+                var brawler = roots.First(r => r.name == "Brawler");
+                brawler.AddComponent<PointingDirectionGizmo>();
+                brawler.AddComponent<OverrideCharacterLocation>();
+                break;
             case "TestCamera":
                 Bootstrap<TestCamera>();
                 World(Instance("Offline/Walker", Vector3.zero).transform);

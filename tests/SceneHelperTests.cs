@@ -28,19 +28,15 @@ public class SceneHelperTests : SceneTest
     [Fact]
     public void SceneHelpersTeleportOnceHideRemoveDrawGizmosAndFindOrFitColliders()
     {
-        Start("--scene", "TestBrains");
-        GameObject brawler = Find("Brawler"), player = Find("Player"), crate = Find("Crate"), ledge = Find("Ledge");
-        var teleport = brawler.AddComponent<OverrideCharacterLocation>();
-        crate.AddComponent<InvisibleOnStart>();
-        ledge.AddComponent<RemoveOnStart>();
-        player.AddComponent<OriginVisualizer>();
-        player.AddComponent<PointingDirectionGizmo>();
+        Start("--scene", "TestBrains"); // the helpers as the scene places them
+        GameObject brawler = Find("Brawler"), player = Find("Player"), hidden = Find("HiddenMarker"), note = Find("EditorNote");
+        var teleport = brawler.GetComponent<OverrideCharacterLocation>();
         Run("frames 2");
-        Assert.False(crate.activeSelf);
-        Assert.True(ledge == null);
-        Vector3 at = player.transform.position, start = at + Vector3.up;
-        Assert.Contains($"Sphere {at} 0.1 {Color.red}", Gizmos.Recorded);
-        Assert.Contains($"Line {start} {start + player.transform.forward} {Color.cyan}", Gizmos.Recorded);
+        Assert.False(hidden.activeSelf);
+        Assert.True(note == null);
+        Vector3 start = brawler.transform.position + Vector3.up;
+        Assert.Contains($"Sphere {Find("OriginMarker").transform.position} 0.1 {Color.red}", Gizmos.Recorded);
+        Assert.Contains($"Line {start} {start + brawler.transform.forward} {Color.cyan}", Gizmos.Recorded);
         Assert.Equal(4, Gizmos.Recorded.Count); // the dot, the arrow's line and its two head lines
 
         (teleport.x, teleport.y, teleport.z, teleport.overridePosition) = (-2, 0, -4, true);

@@ -90,6 +90,7 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
+        public GameObject[] GetRootGameObjects() => Engine.objects.Where(g => !g.isAsset && g.transform.parent is null).ToArray();
     }
 
     public static class SceneManager
@@ -102,7 +103,7 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
             if (mode == LoadSceneMode.Single)
-                foreach (var go in Engine.objects.Where(g => !g.isAsset && g.transform.parent is null).ToList()) Engine.DestroyNow(go);
+                foreach (var go in active.GetRootGameObjects()) Engine.DestroyNow(go);
             active = new Scene { name = sceneName };
             Engine.SceneBuilder?.Invoke(sceneName);
             sceneLoaded?.Invoke(active, mode);
