@@ -33,7 +33,8 @@ public class BillboardEffect : MonoBehaviour
         if (lockYAxis)
         {
             Vector3 eulerAngle = transform.eulerAngles;
-            eulerAngle.y = 0f;
+            eulerAngle.x = 0f;
+            eulerAngle.z = 0f;
             transform.eulerAngles = eulerAngle;
         }
         Vector3 pos = offsetAlongPlane;

@@ -71,4 +71,10 @@ public class CharacterShadow : MonoBehaviour
 
         
     }
+
+    void OnDestroy()
+    {
+        if (shadowTransform != null)
+            Destroy(shadowTransform.gameObject);
+    }
 }

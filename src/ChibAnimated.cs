@@ -68,11 +68,11 @@ public class ChibAnimated : ChibSprite, IAnimated
         if (animations.TryGetValue(currentPose, out int[] currentAnimation) && currentAnimation.Length > 1)
         {
             frameTimer += Time.deltaTime;
-            // At 6 frames per second a frame lasts about 0.167 s; resetting to 0 drops any
-            // overshoot.
+            // At 6 frames per second a frame lasts about 0.167 s; subtracting it carries any
+            // overshoot into the next frame.
             if (frameTimer >= 1f / frameRate)
             {
-                frameTimer = 0;
+                frameTimer -= 1f / frameRate;
                 // Increment the frame and wrap around using modulus
                 currentFrame = (currentFrame + 1) % currentAnimation.Length;
 

@@ -46,8 +46,7 @@ public class NetworkScoreTracker : NetworkBehaviour, IScoreTracker, IGameService
     // Track who carried this object last
     if (carried != null && carrier != null)
     {
-      // Only the latest carrier is remembered; the entry is never removed, so a later fall still
-      // credits it.
+      // Only the latest carrier is remembered; the entry is removed once its fall has scored.
       lastCarrier[carried] = carrier;
     }
   }
@@ -64,6 +63,7 @@ public class NetworkScoreTracker : NetworkBehaviour, IScoreTracker, IGameService
         // Knocking off an object last carried by this fighter is worth 10, against 1 for a spell
         // hit.
         AddPoints(netFighter, 10); // Full points for carry kill
+        lastCarrier.Remove(fallenObject);
       }
     }
   }

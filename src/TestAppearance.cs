@@ -150,8 +150,8 @@ public class TestAppearance : MonoBehaviour
         Debug.Log("Setting animation: Cheer");
         chibAnimated.SetAnimation(Pose.Cheering, 100);
         // Invoke finds ResetAnimationPriority by name, so renaming it silently stops the revert.
-        // Pending calls are not cancelled, so a second timed button pressed within the delay is
-        // reset by the first timer.
+        // A pending reset is cancelled first, so a second timed button keeps its own delay.
+        CancelInvoke("ResetAnimationPriority");
         Invoke("ResetAnimationPriority", 1.0f);
     }
     
@@ -159,6 +159,7 @@ public class TestAppearance : MonoBehaviour
     {
         Debug.Log("Setting animation: Dance");
         chibAnimated.SetAnimation(Pose.Dancing, 100);
+        CancelInvoke("ResetAnimationPriority");
         Invoke("ResetAnimationPriority", 1.0f);
     }
     
@@ -166,6 +167,7 @@ public class TestAppearance : MonoBehaviour
     {
         Debug.Log("Setting animation: Block");
         chibAnimated.SetAnimation(Pose.Block, 100);
+        CancelInvoke("ResetAnimationPriority");
         Invoke("ResetAnimationPriority", 1.0f);
     }
     
@@ -173,6 +175,7 @@ public class TestAppearance : MonoBehaviour
     {
         Debug.Log("Setting animation: Punch");
         chibAnimated.SetAnimation(Pose.Punch, 100); // shorter duration
+        CancelInvoke("ResetAnimationPriority");
         Invoke("ResetAnimationPriority", 0.5f);
     }
     

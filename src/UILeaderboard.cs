@@ -125,6 +125,7 @@ public class UiLeaderboard : MonoBehaviour
             return;
         }
 
+        entry.tmpName.text = GetDisplayName(fighter);
         entry.tmpScore.text = newScore.ToString();
         SortEntries();
     }
@@ -132,15 +133,19 @@ public class UiLeaderboard : MonoBehaviour
     void SortEntries()
     {
         // Unity's overloaded null check treats destroyed components as null, so this finds rows
-        // whose GameObject is gone.
+        // whose fighter or GameObject is gone.
         var cleaned = entryMap
-            .Where(kvp => kvp.Value == null || kvp.Value.gameObject == null)
+            .Where(kvp => kvp.Key == null || kvp.Value == null || kvp.Value.gameObject == null)
             .Select(kvp => kvp.Key)
             .ToList();
 
         // remove any killed / dead objects
         foreach (var key in cleaned)
+        {
+            if (entryMap[key] != null)
+                Destroy(entryMap[key].gameObject);
             entryMap.Remove(key);
+        }
         
         // now sort by score descending
         var sorted = entryMap.OrderByDescending(kvp => scoreTracker.GetScore(kvp.Key)).Select(kvp => kvp.Value.gameObject)

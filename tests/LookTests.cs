@@ -29,16 +29,16 @@ public class LookTests : SceneTest
         for (int i = 0; i < 45; i++, Engine.Frame())
             if (Column() != columns[^1]) { columns.Add(Column()); changes.Add(Time.time); }
         Assert.Equal(new[] { 1, 0, 3, 2, 3, 0 }, columns); // Walk's frames
-        for (int i = 1; i < changes.Count; i++) Assert.InRange(changes[i] - changes[i - 1], 0.15f, 0.19f); // at 6 fps
+        Assert.InRange((changes[^1] - changes[0]) / (changes.Count - 1), 0.16f, 0.17f); // at 6 fps, the overshoot carried
         Assert.Equal((int)PoseDirection.North, Row()); // walking away from the camera shows the back
         Assert.Equal(player.transform.position + new Vector3(0, 0, 0.3f), shadow.position);
 
         Run("move 1 0\nframes 30");
         Assert.Equal((int)PoseDirection.East, Row());
         Assert.Equal(player.transform.position + new Vector3(0, 0, 0.3f), shadow.position);
-        Assert.InRange(player.transform.eulerAngles.y, 80, 100); // turned right, yet the sprite keeps facing the camera:
-        Assert.InRange(Turn(0, visual.eulerAngles.y), -0.01f, 0.01f);
-        Assert.InRange(Turn(-Camera.main.transform.eulerAngles.x, visual.eulerAngles.x), -1, 1);
+        Assert.InRange(player.transform.eulerAngles.y, 80, 100); // turned right, yet the sprite keeps facing the camera, upright:
+        Assert.InRange(Turn(Camera.main.transform.eulerAngles.y + 180, visual.eulerAngles.y), -1, 1);
+        Assert.InRange(Turn(0, visual.eulerAngles.x), -1, 1);
 
         player.GetComponent<StatusManager>().AddStatus("KnockedOut", StatusType.NoMovement, 1);
         Run("frames 2");

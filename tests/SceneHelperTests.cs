@@ -16,6 +16,8 @@ public class SceneHelperTests : SceneTest
         Assert.Equal(Pose.Punch, CurrentPose());
         Run("frames 10");
         Assert.Equal(Pose.Stand, CurrentPose()); // after 0.5 s
+        Run("click PunchButton\nframes 5\nclick CheerButton\nframes 40");
+        Assert.Equal(Pose.Cheering, CurrentPose()); // Punch's pending reset does not cut Cheer's 1 s short
         Assert.Equal("default", character.GetComponentInChildren<SpriteRenderer>().sprite.texture.name);
         Run("click Random SpriteButton\nframes 1");
         Assert.NotEqual("default", character.GetComponentInChildren<SpriteRenderer>().sprite.texture.name);

@@ -108,12 +108,18 @@ public class SpellTests : SceneTest
         Run("frames 5\ntype NameInput Ann\nclick JoinButton\nframes 30");
         string[] Rows() => Find("Entries").GetComponentsInChildren<UiLeaderboardEntry>().Select(e => e.tmpName.text + " " + e.tmpScore.text).ToArray();
         Assert.Equal(new[] { "Brawler 0", "Ann 0" }, Rows());
+        Run("connect\nas 1 TestLeaderboard NetworkObjectManager RequestPlayerSpawnServerRpc Bob chib2\nframes 3\nwrite 1 Player(Clone) EntityNetworked Data PlayerName=Bob\n" +
+            "frames 1\nas 1 Bob SpellCasterNetworked NotifyServerOfSpellHitServerRpc Punch 0\nframes 1\ndisconnect 1\nframes 1");
+        Assert.Equal(new[] { "Bob 1", "Brawler 0", "Ann 0" }, Rows()); // named after its spawn; Bob left, so the next score drops his row
 
         Run("move 1 0\nframes 30\nmove 0 1\nframes 8\nmove 0 0\nframes 10\npress Action0\nframes 3\nrelease Action0\nframes 20");
         Assert.Equal(new[] { "Ann 1", "Brawler 0" }, Rows()); // the punch landed and scored once
 
         Run("move -1 0\nframes 55\nmove 0 1\nframes 4\nmove 0 0\nframes 10\npress Interact\nframes 1\nrelease Interact\nframes 30");
         Run("move 0 -1\nframes 58\nmove 0 0\npress Interact\nframes 1\nrelease Interact\nframes 150"); // the crate is thrown off the edge
+        Assert.Equal(new[] { "Ann 11", "Brawler 0" }, Rows());
+        Find("Crate").transform.position = new Vector3(0, -20, 0); // a later fall that nobody carried
+        Run("frames 40");
         Assert.Equal(new[] { "Ann 11", "Brawler 0" }, Rows());
 
         SceneManager.LoadScene("TestMovement", LoadSceneMode.Additive);
