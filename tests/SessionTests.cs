@@ -86,7 +86,7 @@ public class SessionTests : SceneTest
     }
 
     [Fact]
-    public void RemoteClientsPlayerIsARemoteCopyThatFollowsItsPositionAndLeaves()
+    public void RemoteClientsPlayerIsARemoteCopyThatFollowsItsPositionAndLeavesWithItsShadow()
     {
         Start("--tags", "Host");
         Run("frames 2\nconnect\nas 1 Main NetworkObjectManager RequestPlayerSpawnServerRpc Bob chib2\nframes 2");
@@ -101,6 +101,7 @@ public class SessionTests : SceneTest
 
         Run("disconnect 1\nframes 1");
         Assert.False(remote);
+        Assert.Null(Find("Player(Clone)'s Shadow")); // its shadow goes with it
         Assert.False(Net.ConnectedClients.ContainsKey(1));
     }
 

@@ -50,8 +50,12 @@ namespace UnityEngine
             PlayerLoop.current.updateDelegate?.Invoke();
             Gizmos.Recorded.Clear();
             CallAll("OnDrawGizmos");
-            foreach (var o in pendingDestroy.ToList()) DestroyNow(o);
-            pendingDestroy.Clear();
+            while (pendingDestroy.Count > 0) // a Destroy called from OnDestroy is carried out in this frame too
+            {
+                var batch = pendingDestroy.ToList();
+                pendingDestroy.Clear();
+                foreach (var o in batch) DestroyNow(o);
+            }
             StepCoroutines(true);
         }
 
