@@ -279,7 +279,7 @@ namespace BribeTro.PridaTia
         {
             theTile = null;
             if (TryGetTileByPosition(worldPosition, out var tileWereEditing)
-                && TryRemoveTile(tilemapTransform.parent, tileWereEditing, theTilePalette, solveTilesRules,
+                && TryRemoveTile(tilemapTransform, tileWereEditing, theTilePalette, solveTilesRules,
                     rebuildChunk))
             {
                 theTile = tileWereEditing;
@@ -421,21 +421,21 @@ namespace BribeTro.PridaTia
         public IEnumerator RebuildPendingChunksAsync(Transform tilemapTransform,
             PridaTia_TilesetPalette_ScriptableObject thePalette)
         {
-            for (var i = pendingChunksToUpdate.Count - 1; i >= 0; i--)
+            // The last queued chunk is built and leaves the queue, until the queue is empty, so
+            // chunks queued while the coroutine is paused between frames are built as well.
+            for (var i = pendingChunksToUpdate.Count - 1; i >= 0; i = pendingChunksToUpdate.Count - 1)
             {
-                // The count and the chunk index are checked again on every step, because the list
-                // or the chunk map can change while the coroutine is paused between frames.
-                if (i <= pendingChunksToUpdate.Count - 1 && i >= 0
-                                                          && chunkMap.IsIndexValid(pendingChunksToUpdate[i]))
+                if (chunkMap.IsIndexValid(pendingChunksToUpdate[i]))
                 {
                     chunkMap[pendingChunksToUpdate[i].x, pendingChunksToUpdate[i].y, pendingChunksToUpdate[i].z]
                         .UpdateChunk(tilemapTransform, this, thePalette);
                     TrySaveChunk(chunkMap[pendingChunksToUpdate[i].x, pendingChunksToUpdate[i].y,
                         pendingChunksToUpdate[i].z]);
-
-                    // One pending chunk is rebuilt per frame.
-                    yield return null;
                 }
+
+                pendingChunksToUpdate.RemoveAt(i);
+                // One pending chunk is rebuilt per frame.
+                yield return null;
             }
 
             pendingChunksToUpdate.Clear();
@@ -631,7 +631,7 @@ namespace BribeTro.PridaTia
             //Then do all the chunks:
             if (async)
             {
-                RebuildPendingChunksAsync(tilemapTransform, theCurrentTilesetPalette);
+                SpecialCoroutines.PlayerCoroutines.Execute(RebuildPendingChunksAsync(tilemapTransform, theCurrentTilesetPalette));
             }
             else
             {
@@ -846,7 +846,7 @@ namespace BribeTro.PridaTia
             }
 
             //Store the previous rule state so we can check for a change later:
-            var prevRuleState = theTileToEdit.indexOfRuleSubTile + theTileToEdit.indexOfRuleState;
+            var prevRuleState = (theTileToEdit.indexOfRuleSubTile, theTileToEdit.indexOfRuleState);
 
             //Start by setting the initial data, from when this tile was laid down, sort of like a preview state:
             var meshRotation = tileDef.meshConfig.additionalMeshRotation;
@@ -943,8 +943,8 @@ namespace BribeTro.PridaTia
             }
 
             // In the editor the mesh data is always recomputed. In a player it is recomputed only
-            // when the combined rule indices changed, or when a fresh tile has no mesh data yet.
-            if ((theTileToEdit.indexOfRuleState + theTileToEdit.indexOfRuleSubTile != prevRuleState) ||
+            // when either rule index changed, or when a fresh tile has no mesh data yet.
+            if (((theTileToEdit.indexOfRuleSubTile, theTileToEdit.indexOfRuleState) != prevRuleState) ||
                 Application.isEditor || theTileToEdit.usedMeshesIndices == null)
             {
                 // When no variation supplied a mesh, the tile definition's own mesh list is used.
@@ -1203,6 +1203,7 @@ namespace BribeTro.PridaTia
                 }
             }
             chunkmapPosition += newIndexInChunkMap;
+            pendingChunksToUpdate = pendingChunksToUpdate.ConvertAll(index => index + offset);
             
             var mapSizeX = chunkMap.GetLength(0);
             var mapSizeY = chunkMap.GetLength(1);
@@ -1375,6 +1376,7 @@ namespace BribeTro.PridaTia
                 }
             }
             chunkmapPosition += newWorldPosition;
+            pendingChunksToUpdate = pendingChunksToUpdate.ConvertAll(index => index + offset).FindAll(chunkMap.IsIndexValid);
             
             var mapSizeX = chunkMap.GetLength(0);
             var mapSizeY = chunkMap.GetLength(1);
@@ -1449,8 +1451,6 @@ namespace BribeTro.PridaTia
             mainTransform = newTransform;
             // The transform is snapped to the grid and then moved back half a cell on X and Z. Y
             // is not shifted.
-            mainTransform.position = SnapToGrid(mainTransform.position) -
-                                     (new Vector3(cellSize.x, 0, cellSize.z) / 2);
             mainTransform.position = SnapToGrid(mainTransform.position) -
                                      (new Vector3(cellSize.x, 0, cellSize.z) / 2);
             // All chunk positions and chunk lookups are measured from this origin.

@@ -220,8 +220,8 @@ namespace BribeTro.PridaTia
             // its corner.
             newTileIndex.Set(tileIndex.x - halfSize.x, tileIndex.y - halfSize.y, tileIndex.z - halfSize.z);
 
-            //Snap to nearet grid position
-            Vector3 newTilePos = theTilemap.SnapToGrid(worldPosition) + Vector3.Scale(newTileIndex, theTilemap.cellSize);
+            //Snap to nearet grid position (cell centres lie half a cell past worldPosition on X and Z)
+            Vector3 newTilePos = theTilemap.SnapToGrid(worldPosition + new Vector3(cellSize.x, 0, cellSize.z) / 2) + Vector3.Scale(newTileIndex, theTilemap.cellSize);
 
             // A new tile starts empty (isFull false) with all rotations zero; it is a slot, not
             // yet a drawn tile.
@@ -579,6 +579,7 @@ namespace BribeTro.PridaTia
                         checkedTile.isOccluded = false;
                         checkedTile.indexOfRuleSubTile = -1;
                         checkedTile.indexOfRuleState = -1;
+                        checkedTile.usedMeshesIndices = null;
                         checkedTile.meshRotation = Vector3.zero;
                         checkedTile.customTileRotation = Vector3.zero;
                         checkedTile.usedRuleRotation = Vector3.zero;
