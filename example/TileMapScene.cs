@@ -1,5 +1,5 @@
-// The tile map's start (src/BribeTro): builds its scene, a PridaTia_Master with a palette of one cube tile and the door
-// example, and runs the tile-map commands of standard input, printing what they did.
+// The tile map's start (src/BribeTro): builds its scene, a PridaTia_Master with a palette of a cube tile and a rule tile,
+// and the door example, and runs the tile-map commands of standard input, printing what they did.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -19,6 +19,21 @@ public static class TileMapScene
         Object.DestroyImmediate(cube);
         var tileset = ScriptableObject.CreateInstance<PridaTia_Tileset_ScriptableObject>();
         tileset.tiles.Add(tile);
+        // The rule tile (tile 1): a flat quad alone, a cube once another of its kind (layer Ground_1) stands beside it.
+        var quad = new Mesh { name = "Quad", vertices = new[] { new Vector3(-0.5f, 0, -0.5f), new Vector3(-0.5f, 0, 0.5f), new Vector3(0.5f, 0, 0.5f), new Vector3(0.5f, 0, -0.5f) },
+            uv = new[] { new Vector2(0, 0), new Vector2(0, 1), new Vector2(1, 1), new Vector2(1, 0) } };
+        quad.triangles = new[] { 0, 1, 2, 0, 2, 3 };
+        var rule = new PridaTia_TileDefinition { name = "Rule", material = tile.material };
+        rule.meshConfig.meshes[0] = quad;
+        rule.meshConfig.tileLayer = PridaTia_TileDefinition.RuleTileLayer.Ground_1;
+        var joined = new PridaTia_TileDefinition.TileRuleConfig { name = "Joined", anyRotationIsEnabledForAtLeastOneRule = true };
+        joined.compoundRules[0].relationRules.Add(new PridaTia_TileDefinition.TileRelation
+            { neighbor = PridaTia_TileDefinition.TileRelation.Neighbor.Middle_Five, requiredNeighborState = PridaTia_TileDefinition.TileRelation.NeighborState.Exists });
+        joined.tileVariations[0].actions[0].value_ObjectSelectionList[0] = tile.meshConfig.meshes[0];
+        joined.tileVariations[0].SetCachedValues();
+        rule.rules.Add(joined);
+        rule.ruleIndexList.Add(0);
+        tileset.tiles.Add(rule);
         var palette = ScriptableObject.CreateInstance<PridaTia_TilesetPalette_ScriptableObject>();
         palette.tilesets = new[] { tileset };
         palette.ResizeTilesetInteractionMatrix();
@@ -29,8 +44,9 @@ public static class TileMapScene
     }
 
     /// <summary>
-    /// place|force|remove|query X Y Z, attr X Y Z A B (0/1), rebuild, rebuildasync, occluded, counts, raycast X Z,
-    /// slab add X Y Z, slab remove X Y Z AX AY AZ (the side to drop), door. Returns false for any other word.
+    /// place X Y Z [TILE] (0 the cube, 1 the rule tile), remove X Y Z [rebuild], force|query X Y Z, attr X Y Z A B (0/1), rebuild,
+    /// rebuildasync, occluded [async], counts, raycast X Z, slab add X Y Z, slab remove X Y Z AX AY AZ (the side to drop),
+    /// map X Y Z (a new empty map whose master sits there), door. Returns false for any other word.
     /// </summary>
     public static bool Command(string[] w)
     {
@@ -45,7 +61,7 @@ public static class TileMapScene
         switch (w[0])
         {
             case "place":
-                Console.WriteLine(map.TryPlaceTile(At(), Vector3.zero, t, 0, 0, default, palette, out tile) ? "placed " + tile.worldPosition : "cannot place at " + At());
+                Console.WriteLine(map.TryPlaceTile(At(), Vector3.zero, t, 0, w.Length > 4 ? int.Parse(w[4]) : 0, default, palette, out tile) ? "placed " + tile.worldPosition : "cannot place at " + At());
                 return true;
             case "force":
                 Console.WriteLine(map.ForcePlaceTile(At(), Vector3.zero, t, 0, 0, default, palette, out tile) ? "forced " + tile.worldPosition : "cannot force at " + At());
@@ -55,7 +71,7 @@ public static class TileMapScene
                 Console.WriteLine(map.TrySetTileAttributes(At(), attributes, t, palette, out tile) ? "attributes set on " + tile.worldPosition : "no tile at " + At());
                 return true;
             case "remove":
-                Console.WriteLine(map.TryRemoveTileByWorldPosition(t, At(), palette, out tile, true) ? "removed " + tile.worldPosition : "no tile at " + At());
+                Console.WriteLine(map.TryRemoveTileByWorldPosition(t, At(), palette, out tile, true, w.Length > 4 && w[4] == "rebuild") ? "removed " + tile.worldPosition : "no tile at " + At());
                 return true;
             case "query":
                 if (map.TryGetTileByPosition(At(), out tile) && tile.isFull && map.TryGetTileByIndex(tile.GetFullTilemapIndex(), out var byIndex))
@@ -75,13 +91,20 @@ public static class TileMapScene
                 });
                 return true;
             case "occluded":
-                map.RemoveOccludedTilesAndRebuild(t, palette, false);
+                map.RemoveOccludedTilesAndRebuild(t, palette, w.Length > 1 && w[1] == "async");
                 PrintCounts(master);
                 return true;
             case "slab":
                 if (w[1] == "add") map.TryAddChunkAtPosition(new Vector3(F(2), F(3), F(4)), master);
                 else map.TryRemoveChunkAtPosition(new Vector3(F(2), F(3), F(4)), master, new Vector3(F(5), F(6), F(7)));
                 Console.WriteLine("chunk map " + map.serializableChunkMapSize + " from " + map.chunkmapPosition);
+                return true;
+            case "map":
+                Object.DestroyImmediate(master.gameObject);
+                var moved = new GameObject("TileMap");
+                moved.transform.position = At();
+                moved.AddComponent<PridaTia_Master>().tilesetPalette = palette;
+                Console.WriteLine("map from " + moved.GetComponent<PridaTia_Master>().thisTilemap.chunkmapPosition);
                 return true;
             case "counts":
                 PrintCounts(master);
