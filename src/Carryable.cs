@@ -119,7 +119,6 @@ public class Carryable : InteractableObject
     if (!isBeingCarried)
       return;
 
-    throwing = true;
     if (statusManager)
       statusManager.RemoveStatus("BeingCarried");
 
