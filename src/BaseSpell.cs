@@ -265,9 +265,9 @@ public abstract class BaseSpell
 
   private void RotateAndPlayAnimation(Pose animation)
   {
-    // Direction uses world x and y toward the target, but the fallback uses forward x and z.
+    // Direction uses world x and z toward the target, as the fallback uses forward x and z.
     Vector2 targetDirection = target != null
-        ? ((Vector2)(target.transform.position - creator.transform.position)).normalized
+        ? new Vector2(target.transform.position.x - creator.transform.position.x, target.transform.position.z - creator.transform.position.z).normalized
         : new Vector2(creator.transform.forward.x, creator.transform.forward.z).normalized;
 
     // Atan2(x, y) measures the angle from +y, so (0,1) is 0 degrees and (1,0) is 90.

@@ -11,6 +11,7 @@ public class PlayerTests : SceneTest
     private GameObject Join()
     {
         Start("--tags", "Host");
+        Find("Brawler").GetComponent<AiBrainBrawler>().enabled = false; // its punches aim true and would knock the player out
         Run("frames 2\ntype NameInput Ann\nclick JoinButton\nframes 50");
         return GameObject.FindWithTag("LocalPlayer");
     }

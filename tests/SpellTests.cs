@@ -80,6 +80,7 @@ public class SpellTests : SceneTest
     public void StrengthGrowsWithLevelAndHoldTimeWithinItsClamp()
     {
         Start("--scene", "TestSpellCasting");
+        Find("Brawler").GetComponent<AiBrainBrawler>().enabled = false; // it would punch the caster
         Run("frames 2");
         var caster = Find("Player").GetComponent<SpellCaster>();
         float Cast(SpellType type, int level)

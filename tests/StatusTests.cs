@@ -12,6 +12,7 @@ public class StatusTests : SceneTest
         Start("--tags", "Host");
         Run("frames 2");
         GameObject brawler = Find("Brawler");
+        brawler.GetComponent<AiBrainBrawler>().enabled = false; // knocked out without NoCasting, it would still punch
         var carryable = brawler.GetComponent<Carryable>();
         Assert.False(carryable.IsCarryable());
         brawler.GetComponent<StatusManager>().AddStatus("KnockedOut", new[] { StatusType.NoMovement, StatusType.NoRotation }, 4f);
