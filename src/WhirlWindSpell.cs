@@ -52,15 +52,15 @@ public class WhirlWindSpell : BaseSpell
     bool hasCharacterController = characterController != null;
 
     float startTime = Time.time;
+    float startRotation = creator.transform.eulerAngles.y;
     float elapsedTime = 0f;
     // Elapsed time is updated inside the loop, so the last frame drives rotation to a full 360
     // degrees.
     while (elapsedTime < castTime)
     {
       elapsedTime = Time.time - startTime;
-      // The spin goes from 0 to 360 degrees in absolute terms and ignores the caster's starting
-      // facing.
-      float newRotation = Mathf.Clamp01(elapsedTime / castTime) * 360;
+      // The spin turns a full 360 degrees from the caster's facing at the cast.
+      float newRotation = startRotation + Mathf.Clamp01(elapsedTime / castTime) * 360;
       Pose nextAnimation = elapsedTime % timePerPose < timePerPose / 2 ? Pose.BlockLeft : Pose.BlockRight;
       if (hasCharacterController)
       {
