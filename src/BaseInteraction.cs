@@ -2,8 +2,8 @@ using System.Linq;
 using UnityEngine;
 
 /// <summary>
-/// Finds interactables just in front of the character and tries every one of them, raising a single
-/// failure event only if none accepted.
+/// Finds interactables just in front of the character and tries them nearest first until one accepts,
+/// raising a single failure event only if none accepted.
 /// </summary>
 [RequireComponent(typeof(BaseEntity))]
 public class BaseInteraction : MonoBehaviour
@@ -68,8 +68,7 @@ public class BaseInteraction : MonoBehaviour
     InteractableObject[] interactableObjects = FindInteractableObjects();
     bool successful = false;
 
-    // Every accepting object is interacted with and raises its own success event, not just the
-    // nearest.
+    // Only the first accepting object, the nearest, is interacted with and raises a success event.
     foreach (var obj in interactableObjects)
     {
       if (obj.gameObject == gameObject)
@@ -80,6 +79,7 @@ public class BaseInteraction : MonoBehaviour
         obj.Interact(gameObject);
         RaiseInteractionSucceeded(obj);
         successful = true;
+        break;
       }
     }
 
