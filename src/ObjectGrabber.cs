@@ -143,13 +143,13 @@ public class ObjectGrabber : MonoBehaviour
 
   public void CompletePickUpObject()
   {
+    playerAnimationController.ResetPriority();
+
     if (carriedObject == null)
     {
       Debug.LogWarning("[ObjectGrabber] No carried object found. Cannot complete pick up.");
       return;
     }
-
-    playerAnimationController.ResetPriority();
 
     // Get the carryable component of the carried object
     Carryable carryable = carriedObject.GetComponent<Carryable>();
