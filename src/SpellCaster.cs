@@ -147,14 +147,15 @@ public class SpellCaster : MonoBehaviour
     if (playerInput)
     {
       InputAction releaseAction = playerInput.actions[$"Action{index}"];
+      BaseSpell spell = currentSpell;
       Action<InputAction.CallbackContext> releaseDelegate = null;
       // The handler removes itself on the first release, so each prepare gets exactly one release
       // callback.
       releaseDelegate = ctx =>
       {
         releaseAction.canceled -= releaseDelegate;
-        // Uses currentSpell at release time, which may already be a newer spell or null.
-        currentSpell?.OnRelease();
+        // Releases the spell this handler was made for, even if a newer spell is current.
+        spell.OnRelease();
       };
       releaseAction.canceled += releaseDelegate;
     }
@@ -210,9 +211,9 @@ public class SpellCaster : MonoBehaviour
       {
         currentSpell.EndSpell();
       }
-      // Cleared only when the spell was active; an already ended spell stays referenced.
-      currentSpell = null;
     }
+    // Cleared in every case, so an already ended spell does not stay referenced.
+    currentSpell = null;
   }
 
   public void OnSpellHit(BaseSpell spell, BaseEntity hitTarget)
