@@ -18,14 +18,18 @@ public class FallOffRespawner : NetworkBehaviour
     }
     if (this.transform.position.y < this.fallThreshold)
     {
-      // The object must stay below fallThreshold for respawnDelay seconds in total; the timer
-      // keeps its value if the object rises again.
+      // The object must stay below fallThreshold for respawnDelay seconds in a row; the timer
+      // is reset when the object rises again.
       respawnTimer += Time.deltaTime;
       if (respawnTimer >= this.respawnDelay)
       {
         respawnTimer = 0f; // Reset the timer
         this.HandleFall();
       }
+    }
+    else
+    {
+      respawnTimer = 0f;
     }
   }
 
@@ -75,7 +79,7 @@ public class FallOffRespawner : NetworkBehaviour
     }
     else
     {
-      if (networkEntity != null)
+      if (networkEntity == null)
       {
         Debug.LogWarning("No EntityNetworked component found on this GameObject.");
       }
