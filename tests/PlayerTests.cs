@@ -16,6 +16,12 @@ public class PlayerTests : SceneTest
         return GameObject.FindWithTag("LocalPlayer");
     }
 
+    private static GameObject Remote()
+    {
+        Run("connect\nas 1 Main NetworkObjectManager RequestPlayerSpawnServerRpc Bob chib2\nframes 2");
+        return GameObject.FindWithTag("RemotePlayer");
+    }
+
     private static Pose PoseOf(GameObject go) =>
         (Pose)typeof(ChibAnimated).GetField("currentPose", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(go.GetComponent<ChibAnimated>());
 
@@ -96,12 +102,29 @@ public class PlayerTests : SceneTest
     }
 
     [Fact]
+    public void AKnockoutMidKneelShowsDeadAndInteractPicksUpOnlyTheNearestOfTwo()
+    {
+        GameObject player = Join(), crate = Find("Crate"), remote = Remote();
+        Run("move 0 1\nframes 20\nmove -1 0\nframes 19\nmove 0 0\nframes 5\npress Interact\nframes 5\nrelease Interact"); // facing the crate
+        var knockedOut = new[] { StatusType.NoMovement, StatusType.NoRotation, StatusType.NoCasting, StatusType.NoInteracting };
+        player.GetComponent<StatusManager>().AddStatus("KnockedOut", knockedOut, 0.6f);
+        Run("frames 20");
+        Assert.Equal(Pose.Dead, PoseOf(player));
+        Run("frames 20\nmove -1 0\nframes 3\nmove 0 0");
+        Assert.Equal(Pose.Walk, PoseOf(player));
+
+        remote.GetComponent<StatusManager>().AddStatus("KnockedOut", knockedOut, 4f);
+        Run($"write 1 {remote.name} EntityNetworked Position -2.3 0 2.6\nframes 10\npress Interact\nframes 20"); // beside the crate, nearer
+        Assert.Equal(remote, player.GetComponent<ObjectGrabber>().GetCarriedObject());
+        Assert.True(remote.GetComponent<Carryable>().isBeingCarried && !crate.GetComponent<Carryable>().isBeingCarried);
+    }
+
+    [Fact]
     public void ServerRefusesAPickupTooFarOrOfACarriedObject()
     {
         GameObject player = Join(), crate = Find("Crate");
         ulong crateId = crate.GetComponent<NetworkObject>().NetworkObjectId;
-        Run("connect\nas 1 Main NetworkObjectManager RequestPlayerSpawnServerRpc Bob chib2\nframes 2");
-        GameObject remote = GameObject.FindWithTag("RemotePlayer");
+        GameObject remote = Remote();
 
         Run($"write 1 {remote.name} EntityNetworked Position 9 0 9\nframes 1\nas 1 {remote.name} ObjectGrabberNetworked NotifyServerOfPickupServerRpc {crateId}\nframes 20");
         Assert.True(Logged("Server: Player 1 too far from object"));
@@ -136,5 +159,18 @@ public class PlayerTests : SceneTest
         Assert.True(fellAtY < -10); // raised before the move
         Assert.Equal(0.5f, Time.time - belowSince, 1);
         Assert.Equal(Find("RespawnPoint").transform.position, player.transform.position);
+    }
+
+    [Fact]
+    public void ShortDipsBelowTheLineDoNotAddUpToARespawn()
+    {
+        Join();
+        GameObject remote = Remote();
+        string at(float y) => $"write 1 {remote.name} EntityNetworked Position 5 {y} -5\n";
+        Run(at(-11) + "frames 15\n" + at(0) + "frames 5\n" + at(-11) + "frames 15");
+        Assert.False(Logged("fell off"));
+        Run("frames 15");
+        Assert.True(Logged($"Object {remote.name} fell off"));
+        Assert.False(Logged("No EntityNetworked")); // it has one, owned by its client
     }
 }

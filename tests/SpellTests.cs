@@ -60,6 +60,26 @@ public class SpellTests : SceneTest
     }
 
     [Fact]
+    public void AWhirlwindFliesTheCastersWayAndAReleaseEndsOnlyItsOwnSpell()
+    {
+        Start("--scene", "TestSpellCasting");
+        Find("Brawler").GetComponent<AiBrainBrawler>().enabled = false; // it would punch the caster
+        GameObject player = Find("Player");
+        var caster = player.GetComponent<SpellCaster>();
+        Run("frames 2\nmove 1 0\nframes 40\nmove 0 0\nframes 5\npress Action2\nframes 3\nrelease Action2\nframes 12"); // facing east
+        Vector3 whirl = Find("WhirlWind(Clone)").transform.position - player.transform.position;
+        Assert.True(whirl.x > 0.3f && Mathf.Abs(whirl.z) < 0.01f, whirl.ToString());
+        Run("frames 20");
+        Assert.Equal(90, player.transform.eulerAngles.y, 0);
+
+        Run("press Action0\nframes 65\npress Action1\nframes 5\nrelease Action0\nframes 5"); // the punch went off at its longest hold
+        Assert.True(player.GetComponent<StatusManager>().HasStatus("Blocking"));
+        Run("release Action1\nframes 5");
+        caster.ForceEndCurrentSpell();
+        Assert.Null(caster.currentSpell);
+    }
+
+    [Fact]
     public void AsHostARemoteClientsCopyReplaysItsCast()
     {
         Start("--scene", "TestSpellCastingNetworked", "--tags", "Host");
@@ -67,8 +87,10 @@ public class SpellTests : SceneTest
             "as 1 TestSpellCastingNetworked NetworkObjectManager RequestPlayerSpawnServerRpc Bob chib2\nframes 10");
         GameObject remote = GameObject.FindWithTag("RemotePlayer");
         var caster = remote.GetComponent<SpellCaster>();
-        Run($"as 1 {remote.name} SpellCasterNetworked NotifyServerOfSpellPrepareServerRpc Punch 0\nframes 1");
+        ulong ann = GameObject.FindWithTag("LocalPlayer").GetComponent<Unity.Netcode.NetworkObject>().NetworkObjectId;
+        Run($"write 1 {remote.name} EntityNetworked Position 0 0 3\nframes 1\nas 1 {remote.name} SpellCasterNetworked NotifyServerOfSpellPrepareServerRpc Punch {ann}\nframes 1");
         Assert.True(caster.IsPreparingSpell() && caster.currentSpell.spellType == SpellType.Punch);
+        Assert.Equal(180, remote.transform.eulerAngles.y, 1); // turned to its target, due south
         Assert.Equal(Pose.Block, PoseOf(remote));
         Run($"as 1 {remote.name} SpellCasterNetworked NotifyServerOfSpellCastServerRpc Punch 4.5\nframes 1");
         Assert.Equal(4.5f, caster.currentSpell.strength);

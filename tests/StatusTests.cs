@@ -47,6 +47,7 @@ public class StatusTests : SceneTest
         Assert.False(carryable.isBeingCarried);
         Assert.False(carryable.IsCarryable());
         Assert.False(player.GetComponent<ObjectGrabber>().isCarryingObject);
+        Assert.True(Vector3.Distance(player.transform.position, brawler.transform.position) < 1); // put down, not thrown
     }
 
     [Fact]
