@@ -83,12 +83,12 @@ public static class Program
     private static Component Part(GameObject go, string component) =>
         go.GetComponents<Component>().FirstOrDefault(x => x.GetType().Name == component) ?? throw new ArgumentException($"{go.name} has no {component}");
 
-    // A field of c's type or of a base type, private ones included.
-    private static FieldInfo FieldOf(Component c, string field)
+    // A field of o's type or of a base type, private ones included.
+    internal static FieldInfo FieldOf(object o, string field)
     {
-        for (var t = c.GetType(); t != null; t = t.BaseType)
+        for (var t = o.GetType(); t != null; t = t.BaseType)
             if (t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo f) return f;
-        throw new ArgumentException($"{c.GetType().Name} has no field {field}");
+        throw new ArgumentException($"{o.GetType().Name} has no field {field}");
     }
 
     // Runs a component's method with arguments parsed to its parameter types (a ServerRpc, as the client given to `as`).

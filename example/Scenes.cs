@@ -180,13 +180,5 @@ public static class Scenes
     }
 
     // An inspector field, private ones included.
-    private static void Set(object target, string field, object value)
-    {
-        for (var t = target.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) { f.SetValue(target, value); return; }
-        }
-        throw new System.MissingFieldException(target.GetType().Name, field);
-    }
+    private static void Set(object target, string field, object value) => Program.FieldOf(target, field).SetValue(target, value);
 }

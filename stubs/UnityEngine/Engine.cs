@@ -62,7 +62,7 @@ namespace UnityEngine
         /// <summary>Destroys every object of the scene and starts time again from zero.</summary>
         public static void Reset()
         {
-            foreach (var go in objects.Where(g => !g.isAsset && g.transform.parent is null).ToList()) DestroyNow(go);
+            foreach (var go in SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects()) DestroyNow(go);
             pendingDestroy.Clear(); coroutines.Clear(); invokes.Clear();
             FrameCount = 0; Time.time = 0; fixedAccumulator = 0;
             PlayerLoop.current = PlayerLoop.GetDefaultPlayerLoop();
