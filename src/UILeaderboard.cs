@@ -101,6 +101,11 @@ public class UiLeaderboard : MonoBehaviour
         entry.tmpName.text = GetDisplayName(fighter);
         entry.tmpScore.text = score.ToString();
         entryMap[fighter] = entry;
+
+        // A networked fighter's name can arrive after its row is made, so the row follows it.
+        var netObj = fighter.GetComponent<EntityNetworked>();
+        if (netObj != null)
+            netObj.Data.OnValueChanged += (oldData, newData) => { if (entry != null) entry.tmpName.text = GetDisplayName(fighter); };
     }
 
     void UpdateEntry(BaseEntity fighter, int newScore)

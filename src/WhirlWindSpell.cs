@@ -80,6 +80,8 @@ public class WhirlWindSpell : BaseSpell
       }
       yield return null;
     }
+    // The last step may come after EndSpell has reset the priority, so the spin leaves none behind.
+    animator.ResetPriority();
   }
 
   Vector2 RotateVector2(Vector2 v, float angle)

@@ -80,6 +80,18 @@ public class SpellTests : SceneTest
     }
 
     [Fact]
+    public void AfterAWhirlwindWalkingShowsWalkAndStandingStand()
+    {
+        Start("--scene", "TestSpellCasting");
+        Find("Brawler").GetComponent<AiBrainBrawler>().enabled = false; // it would punch the caster
+        GameObject player = Find("Player");
+        Run("frames 2\nmove -1 0\nframes 30\nmove 0 0\nframes 5\npress Action2\nframes 8\nrelease Action2\nframes 60\nmove 0 -1\nframes 10");
+        Assert.Equal(Pose.Walk, PoseOf(player));
+        Run("move 0 0\nframes 10");
+        Assert.Equal(Pose.Stand, PoseOf(player));
+    }
+
+    [Fact]
     public void AsHostARemoteClientsCopyReplaysItsCast()
     {
         Start("--scene", "TestSpellCastingNetworked", "--tags", "Host");
@@ -148,5 +160,14 @@ public class SpellTests : SceneTest
         SceneManager.LoadScene("TestMovement", LoadSceneMode.Additive);
         Run("frames 1");
         Assert.Equal(new[] { "Ann 11", "Brawler 0", "Player 0" }, Rows());
+    }
+
+    [Fact]
+    public void ARemoteFightersNameShowsOnTheLeaderboardBeforeItScores()
+    {
+        Start("--scene", "TestLeaderboard", "--tags", "Host");
+        Run("frames 5\ntype NameInput Ann\nclick JoinButton\nframes 30\nconnect\nas 1 TestLeaderboard NetworkObjectManager RequestPlayerSpawnServerRpc Bob chib1\nframes 3\n" +
+            "write 1 Player(Clone) EntityNetworked Data PlayerName=Bob SpriteSheetId=chib2\nframes 10");
+        Assert.Contains("Bob", Find("Entries").GetComponentsInChildren<UiLeaderboardEntry>().Select(e => e.tmpName.text));
     }
 }
