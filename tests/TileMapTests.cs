@@ -31,10 +31,15 @@ public class TileMapTests : SceneTest
         Assert.Equal(0.375f, hit.point.y, 4); // a cube scaled to the 0.75 cell height
         Assert.Equal(Vector3.up, hit.normal);
 
+        Mesh oldVisual = master.GetComponentInChildren<MeshFilter>().sharedMesh, oldCollider = master.GetComponentInChildren<MeshCollider>().sharedMesh;
         Assert.True(map.TryRemoveTileByWorldPosition(master.transform, Vector3.zero, master.tilesetPalette, out _, true));
         SpecialCoroutines.PlayerCoroutines.Execute(map.RebuildPendingChunksAsync(master.transform, master.tilesetPalette));
         Engine.Frames(2);
         Assert.Equal(new[] { 24, 36, 8 }, Counts(master));
+        Assert.False(oldVisual || oldCollider); // the rebuild freed the meshes it replaced
+
+        var diggable = new PridaTia_TileDefinition { isDiggable = true, requiredDigStrength = 3 }.CopySelf();
+        Assert.Equal((true, 3), (diggable.isDiggable, diggable.requiredDigStrength));
 
         // A copy of the master loads the saved map instead of resetting it.
         var copy = Object.Instantiate(master.gameObject).GetComponent<PridaTia_Master>();

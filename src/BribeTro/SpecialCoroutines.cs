@@ -116,6 +116,8 @@ namespace BribeTro
             #if(UNITY_EDITOR)
                 if (coroutines.Count == 0)
                 {
+                    // A cancelled last coroutine leaves Update registered until its next call.
+                    EditorApplication.update -= Update;
                     EditorApplication.update += Update;
                 }
 
@@ -133,7 +135,8 @@ namespace BribeTro
             #if(UNITY_EDITOR)
                 foreach (var coroutine in coroutines)
                 {
-                    if (coroutine.enumerator == enumerator)
+                    // While a nested enumerator runs, the one that was started waits in the history.
+                    if (coroutine.enumerator == enumerator || coroutine.history.Contains(enumerator))
                     {
                         coroutines.Remove(coroutine);
                         break;

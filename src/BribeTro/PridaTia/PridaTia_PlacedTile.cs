@@ -36,7 +36,7 @@ namespace BribeTro.PridaTia
         /// <summary>
         /// A reference to the spawned prefab instance. This also represents if a tile has a prefab instance or not.
         /// </summary>
-        [SerializeReference]
+        [SerializeField]
         public GameObject spawnedPrefabInstance = null;
 
         /// <summary>

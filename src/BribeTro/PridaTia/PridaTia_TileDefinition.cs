@@ -76,6 +76,8 @@ namespace BribeTro.PridaTia
 
             grid_TileDefinition.canIntersectTheseTileLayers = canIntersectTheseTileLayers;
             grid_TileDefinition.allowDiagonalIntersection = allowDiagonalIntersection;
+            grid_TileDefinition.isDiggable = isDiggable;
+            grid_TileDefinition.requiredDigStrength = requiredDigStrength;
 
             // Presets are structs, so each Add stores an independent copy.
             grid_TileDefinition.tileLayerPresets = new List<RuleTileLayerPresetStruct>();

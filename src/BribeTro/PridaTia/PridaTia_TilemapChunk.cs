@@ -744,6 +744,16 @@ namespace BribeTro.PridaTia
             indexOfSceneObject = -1;
             for (int layerSlot = 0; layerSlot < chunkLayers.Length; layerSlot++)
             {
+                // The combined meshes belong to this chunk, so they go with their layer object.
+                if (chunkLayers[layerSlot].sceneObject != null)
+                {
+                    foreach (MeshFilter oldFilter in chunkLayers[layerSlot].sceneObject.GetComponentsInChildren<MeshFilter>(true))
+                    {
+                        if (oldFilter.sharedMesh) { GameObject.DestroyImmediate(oldFilter.sharedMesh); }
+                    }
+                    MeshCollider oldCollider = chunkLayers[layerSlot].sceneObject.GetComponent<MeshCollider>();
+                    if (oldCollider.sharedMesh) { GameObject.DestroyImmediate(oldCollider.sharedMesh); }
+                }
                 GameObject.DestroyImmediate(chunkLayers[layerSlot].sceneObject);
             }
 
