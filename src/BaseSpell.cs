@@ -224,8 +224,9 @@ public abstract class BaseSpell
   IEnumerator WaitThenCast()
   {
     yield return new WaitForSeconds(prepareTime);
-    // If the spell has been released then cast it the automatic way
-    if (active && heldTime >= 0)
+    // If the spell was released before the prepare time passed then cast it the automatic way;
+    // a later release has cast it already
+    if (active && heldTime >= 0 && heldTime < prepareTime)
     {
       CastSpell(0);
     }

@@ -94,8 +94,9 @@ public class Carryable : InteractableObject
       rb.useGravity = false;
     }
 
-    // Includes inactive children; the same array is used by EndCarry to re-enable them.
-    colliders = GetComponentsInChildren<Collider>(true);
+    // Includes inactive children but only enabled colliders; the same array is used by EndCarry
+    // to re-enable them, so a collider disabled before the pickup stays disabled.
+    colliders = Array.FindAll(GetComponentsInChildren<Collider>(true), col => col.enabled);
     foreach (Collider col in colliders)
     {
       col.enabled = false;

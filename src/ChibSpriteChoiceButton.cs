@@ -20,10 +20,10 @@ public class ChibSpriteChoiceButton : MonoBehaviour
         // Retrieve the SpriteSheetAsset using the sprite name
         SpriteSheetAsset spriteSheetAsset = ServiceLocator.Get<ISpriteSheetService>().GetSpriteAsset(spriteName);
         
-        // The button keeps its default image unless the asset has rows and its third row is
-        // non-empty; the displayed frame is row 1, column 1.
+        // The button keeps its default image unless the asset holds the displayed frame, row 1,
+        // column 1.
         if (spriteSheetAsset != null && spriteSheetAsset.sprites != null 
-            && spriteSheetAsset.sprites.Length > 0 && spriteSheetAsset.sprites[2].Length > 0)
+            && spriteSheetAsset.sprites.Length > 1 && spriteSheetAsset.sprites[1].Length > 1)
         {
             GetComponent<Image>().sprite = spriteSheetAsset.sprites[1][1];
         }

@@ -60,8 +60,8 @@ public class EntityNetworked : NetworkBehaviour
         else
         {
             // isPlayer was set in BaseEntity.Awake from the presence of MovePlayer, before
-            // MovePlayer is removed below.
-            if (baseEntity.isPlayer)
+            // MovePlayer is removed below; without a BaseEntity, MovePlayer is looked for here.
+            if (baseEntity != null ? baseEntity.isPlayer : GetComponent<MovePlayer>() != null)
             {
                 gameObject.tag = "RemotePlayer";
                 Debug.Log($"[EntityNetworked Start] Starting RemotePlayer: {gameObject.name}");

@@ -21,14 +21,15 @@ public class NetworkScoreTracker : NetworkBehaviour, IScoreTracker, IGameService
       FallOffRespawner.OnFellOffScreen += HandleFall;
     }
   }
+  /// <summary>
+  /// Unsubscribes even when the network has already shut down and IsServer is false; removing a
+  /// handler that was never attached does nothing.
+  /// </summary>
   public override void OnDestroy()
   {
-    if (IsServer)
-    {
-      SpellCaster.OnGlobalSpellLanded -= HandleSpellLanded;
-      ObjectGrabber.OnCarried -= HandleCarry;
-      FallOffRespawner.OnFellOffScreen -= HandleFall;
-    }
+    SpellCaster.OnGlobalSpellLanded -= HandleSpellLanded;
+    ObjectGrabber.OnCarried -= HandleCarry;
+    FallOffRespawner.OnFellOffScreen -= HandleFall;
   }
 
   private void HandleSpellLanded(SpellCaster attacker, BaseSpell spell, BaseEntity target)
@@ -46,7 +47,7 @@ public class NetworkScoreTracker : NetworkBehaviour, IScoreTracker, IGameService
     // Track who carried this object last
     if (carried != null && carrier != null)
     {
-      // Only the latest carrier is remembered; the entry is removed once its fall has scored.
+      // Only the latest carrier is remembered; the entry is removed when the object falls.
       lastCarrier[carried] = carrier;
     }
   }
@@ -57,13 +58,14 @@ public class NetworkScoreTracker : NetworkBehaviour, IScoreTracker, IGameService
     BaseEntity netFighter;
     if (lastCarrier.TryGetValue(fallenObject, out carrier))
     {
-      netFighter = carrier.GetComponent<BaseEntity>();
+      // The entry goes with its fall, also when the carrier is gone, e.g. its player left.
+      lastCarrier.Remove(fallenObject);
+      netFighter = carrier != null ? carrier.GetComponent<BaseEntity>() : null;
       if (netFighter != null)
       {
         // Knocking off an object last carried by this fighter is worth 10, against 1 for a spell
         // hit.
         AddPoints(netFighter, 10); // Full points for carry kill
-        lastCarrier.Remove(fallenObject);
       }
     }
   }

@@ -107,9 +107,11 @@ public class NetworkService : INetworkService, IGameService
     private void OnClientDisconnected(ulong clientId)
     {
         Debug.Log("Client disconnected: " + clientId);
-        // Runs on every peer that receives this callback, and objectManager is null if none was
-        // registered.
-        objectManager.DespawnPlayer(clientId);
+        // Only the server despawns, and only when an IObjectManager was registered.
+        if (objectManager != null && networkManager.IsServer)
+        {
+            objectManager.DespawnPlayer(clientId);
+        }
     }
 
     public bool IsConnected()

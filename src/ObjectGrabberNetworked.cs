@@ -30,6 +30,9 @@ public class ObjectGrabberNetworked : NetworkBehaviour
     private void Start()
     { 
         carriedObjectId.OnValueChanged += OnCarriedObjectChanged;
+        // OnValueChanged fires only on later changes, so an object already carried when this
+        // copy starts, as on a late joiner, is picked up here.
+        if (carriedObjectId.Value != 0) OnCarriedObjectChanged(0, carriedObjectId.Value);
     }
 
     public override void OnDestroy()

@@ -16,7 +16,7 @@ public class PlayerInteraction : BaseInteraction
         {
             interactAction = playerInput.actions["Interact"];
         }
-        interactAction.Enable();
+        interactAction?.Enable();
         if (playerInput == null)
         {
             Debug.LogError("PlayerInput component not found. Make sure to add it to the GameObject for object " + gameObject.name);
@@ -32,12 +32,12 @@ public class PlayerInteraction : BaseInteraction
     {
         // Subscribing here and unsubscribing in OnDisable keeps callbacks matched across enable
         // cycles.
-        interactAction.performed += PressedInteract;
+        if (interactAction != null) interactAction.performed += PressedInteract;
     }
 
     protected void OnDisable()
     {
-        interactAction.performed -= PressedInteract;
+        if (interactAction != null) interactAction.performed -= PressedInteract;
     }
 
     // A4. Callbacks.

@@ -100,9 +100,9 @@ public class PlayerJoinUi : MonoBehaviour
             if (chibSpriteChoiceButton == null)
             {
                 Debug.LogError("Prefab missing ChibSpriteChoiceButton component: " + spriteChoicePrefab.name);
+                continue;
             }
 
-            // A prefab without the component still reaches this call after the error is logged.
             chibSpriteChoiceButton.Initialize(spriteName, this);
             instantiatedButtons.Add(chibSpriteChoiceButton);
 

@@ -16,7 +16,10 @@ public class ProductionDetails : MonoBehaviour
         if (inProduction)
         {
             // Uses a secure WebSocket connection to the given ip and port.
-            GetComponent<UnityTransport>().SetConnectionData(ip, port, "wss");
+            UnityTransport transport = GetComponent<UnityTransport>();
+            transport.UseWebSockets = true;
+            transport.UseEncryption = true;
+            transport.SetConnectionData(ip, port);
         }
     }
 }

@@ -26,6 +26,7 @@ public class ServiceLocator
         if (Current == null)
         {
             Debug.LogError($"[ServiceLocator] Tried to access service {typeof(T).Name} before ServiceLocator was initialized. Did you call ServiceLocator.Initialize()?");
+            return default;
         }
         T service = Current.GetService<T>();
 

@@ -37,8 +37,8 @@ public class StatusManager : MonoBehaviour
     {
       // Update the duration of the existing effect
       existingEffect.remainingTime = 
-        duration < 0 ? -1f : 
-        Mathf.Max(existingEffect.remainingTime, duration); // if new duration is -1, set to -1, otherwise set to the larger of the two
+        duration < 0 || existingEffect.remainingTime < 0 ? -1f : 
+        Mathf.Max(existingEffect.remainingTime, duration); // if either duration is -1, set to -1, otherwise set to the larger of the two
       // The callback is always replaced, even with null, so only the newest adder is notified on
       // expiry.
       existingEffect.onExpireCallback = onExpireCallback;
@@ -87,8 +87,9 @@ public class StatusManager : MonoBehaviour
 
   public void RemoveStatus(StatusType type)
   {
-    // Iterates backwards because removal, including from callbacks, shrinks the list.
-    for (int i = activeEffects.Count - 1; i >= 0; i--)
+    // Iterates backwards because removal, including from callbacks, shrinks the list; a callback
+    // may remove several, so the index is kept within the list.
+    for (int i = activeEffects.Count - 1; i >= 0; i = Math.Min(i, activeEffects.Count) - 1)
     {
       if (activeEffects[i].effectTypes.Contains(type))
       {
@@ -109,7 +110,8 @@ public class StatusManager : MonoBehaviour
 
   void Update()
   {
-    for (int i = activeEffects.Count - 1; i >= 0; i--)
+    // An expiry callback may remove several effects, so the index is kept within the list.
+    for (int i = activeEffects.Count - 1; i >= 0; i = Math.Min(i, activeEffects.Count) - 1)
     {
       // Permanent effects, with a non-positive time, are skipped and never counted down.
       if (activeEffects[i].remainingTime <= 0)

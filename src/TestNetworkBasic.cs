@@ -45,6 +45,16 @@ public class TestNetworkBasic : NetworkBehaviour
         }
     }
 
+    public override void OnDestroy()
+    {
+        // The network singleton may outlive this object, e.g. across a scene change.
+        if (NetworkManager.Singleton != null)
+        {
+            NetworkManager.Singleton.OnClientConnectedCallback -= OnClientConnect;
+        }
+        base.OnDestroy();
+    }
+
     private void OnClientConnect(ulong clientId)
     {
         Debug.Log($"[OnClientConnect] clientId: {clientId} | LocalClientId: {NetworkManager.Singleton.LocalClientId}");

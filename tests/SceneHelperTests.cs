@@ -25,6 +25,9 @@ public class SceneHelperTests : SceneTest
         Start("--scene", "TestNetworkBasic", "--tags", "Host");
         Run("frames 2");
         Assert.Equal(0ul, Find("HostPlayer").GetComponent<NetworkObject>().OwnerClientId);
+        Object.Destroy(Object.FindAnyObjectByType<TestNetworkBasic>().gameObject); // the network outlives it
+        Run("frames 1\nconnect\nframes 1");
+        Assert.False(Logged("[OnClientConnect] clientId: 1"));
     }
 
     [Fact]

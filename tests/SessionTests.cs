@@ -46,6 +46,9 @@ public class SessionTests : SceneTest
         Object.FindAnyObjectByType<ProductionDetails>().inProduction = true;
         Run("frames 1");
         Assert.Equal("www.gameserver.example", Address());
+        var transport = Object.FindAnyObjectByType<UnityTransport>();
+        Assert.True(transport.UseWebSockets && transport.UseEncryption); // a secure WebSocket, no listen address
+        Assert.Null(typeof(UnityTransport).GetField("listenAddress", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(transport));
     }
 
     [Fact]

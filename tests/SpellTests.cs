@@ -163,6 +163,24 @@ public class SpellTests : SceneTest
     }
 
     [Fact]
+    public void AFallAfterItsCarrierLeftForgetsItAndADestroyedTrackerNoLongerListens()
+    {
+        Start("--scene", "TestLeaderboard", "--tags", "Host");
+        Run("frames 5\nconnect\nas 1 TestLeaderboard NetworkObjectManager RequestPlayerSpawnServerRpc Bob chib2\nframes 3");
+        GameObject crate = Find("Crate");
+        ulong crateId = crate.GetComponent<Unity.Netcode.NetworkObject>().NetworkObjectId;
+        Run($"write 1 Player(Clone) EntityNetworked Position -3 0 1\nframes 1\nas 1 Player(Clone) ObjectGrabberNetworked NotifyServerOfPickupServerRpc {crateId}\nframes 30\n" +
+            "as 1 Player(Clone) ObjectGrabberNetworked NotifyServerOfDropServerRpc\nframes 10\ndisconnect 1\nframes 2");
+        crate.transform.position = new Vector3(0, -20, 0);
+        Run("frames 40");
+        var tracker = UnityEngine.Object.FindAnyObjectByType<NetworkScoreTracker>();
+        Assert.Empty((System.Collections.IDictionary)typeof(NetworkScoreTracker).GetField("lastCarrier", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tracker));
+
+        Engine.Reset(); // the network goes first, so IsServer is false when the tracker is destroyed
+        Assert.Null(SpellCaster.OnGlobalSpellLanded);
+    }
+
+    [Fact]
     public void ARemoteFightersNameShowsOnTheLeaderboardBeforeItScores()
     {
         Start("--scene", "TestLeaderboard", "--tags", "Host");

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -61,6 +62,7 @@ public class StatusTests : SceneTest
         status.AddStatus("Slow", StatusType.NoJumping, 0.1f, () => called += "second"); // shorter: time kept, callback replaced
         status.AddStatus("Held", StatusType.NoMovement, 0.1f);
         status.AddStatus("Held", StatusType.NoMovement, -1f); // now permanent
+        status.AddStatus("Held", StatusType.NoMovement, 0.1f); // and stays so when refreshed with a time
         Run("frames 15");
         Assert.True(status.HasStatus("Slow"));
         Run("frames 6");
@@ -78,5 +80,13 @@ public class StatusTests : SceneTest
         status.RemoveStatus("C"); // the guard is reset afterwards
         Assert.Equal("secondC", called);
         Assert.False(status.HasStatus(StatusType.NoCasting));
+
+        // An expiring status whose callback removes two below it.
+        status.AddStatus("D", StatusType.NoCasting);
+        status.AddStatus("E", StatusType.NoCasting);
+        status.AddStatus("F", StatusType.NoCasting, 0.1f, () => { status.RemoveStatus("D"); status.RemoveStatus("E"); });
+        Run("frames 6");
+        Assert.DoesNotContain(Log, l => l.StartsWith("[Exception]"));
+        Assert.Equal(new[] { "Held" }, status.GetActiveEffects().Select(e => e.name));
     }
 }

@@ -10,6 +10,8 @@ namespace Unity.Netcode.Transports.UTP
         [SerializeField] private string address;
         [SerializeField] private ushort port;
         [SerializeField] private string listenAddress;
+        public bool UseWebSockets { get; set; }
+        public bool UseEncryption { get; set; }
 
         // Only stores the values: no host is ever contacted.
         public void SetConnectionData(string ipv4Address, ushort port, string listenAddress = null)
