@@ -38,17 +38,17 @@ public class SessionTests : SceneTest
         }
 
         // ProductionDetails points the transport at the production host only when inProduction is set.
-        string Address() => (string)typeof(UnityTransport).GetField("address", BindingFlags.Instance | BindingFlags.NonPublic)
+        string Stored(string field) => (string)typeof(UnityTransport).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic)
             .GetValue(Object.FindAnyObjectByType<UnityTransport>());
-        Assert.Null(Address());
+        Assert.Null(Stored("address"));
         Engine.Reset();
         Start("--tags", "Host");
         Object.FindAnyObjectByType<ProductionDetails>().inProduction = true;
         Run("frames 1");
-        Assert.Equal("www.gameserver.example", Address());
+        Assert.Equal("www.gameserver.example", Stored("address"));
         var transport = Object.FindAnyObjectByType<UnityTransport>();
         Assert.True(transport.UseWebSockets && transport.UseEncryption); // a secure WebSocket, no listen address
-        Assert.Null(typeof(UnityTransport).GetField("listenAddress", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(transport));
+        Assert.Null(Stored("listenAddress"));
     }
 
     [Fact]
