@@ -1762,15 +1762,15 @@ namespace BribeTro.PridaTia
             // chunkSearchOffset is (10, 0.375, 10). A position 15 units past chunkmapPosition on X
             // gives (15 + 10) / 20 = 1.25, which floors to chunk 1. Positions before the origin
             // floor to negative indices, which the bounds check below rejects.
-            usedIndex = new Vector3Int((int)(Mathf.RoundToInt(System.MathF.Floor(
+            usedIndex = new Vector3Int(Mathf.RoundToInt(System.MathF.Floor(
                     (worldPosition.x + chunkSearchOffset.x - chunkmapPosition.x) /
-                    scaledChunkSize.x))),
-                (int)(Mathf.RoundToInt(System.MathF.Floor(
+                    scaledChunkSize.x)),
+                Mathf.RoundToInt(System.MathF.Floor(
                     (worldPosition.y + chunkSearchOffset.y - chunkmapPosition.y) /
-                    scaledChunkSize.y))),
-                (int)(Mathf.RoundToInt(System.MathF.Floor(
+                    scaledChunkSize.y)),
+                Mathf.RoundToInt(System.MathF.Floor(
                     (worldPosition.z + chunkSearchOffset.z - chunkmapPosition.z) /
-                    scaledChunkSize.z))));
+                    scaledChunkSize.z)));
             // An out-of-range index returns false with a null chunk and does not throw, so callers
             // can probe neighbouring chunk positions freely.
             if (chunkMap.IsIndexValid(usedIndex))

@@ -203,7 +203,7 @@ namespace BribeTro.PridaTia
             }
 
             //Update tile
-            Vector3 halfSize = (Vector3)unscaledChunkSize;
+            Vector3 halfSize = unscaledChunkSize;
             // Half of the chunk size in cells, used to centre indices around the chunk origin.
             // With a chunk of 4 cells, index 0 becomes -2 and index 4 would become 2.
             halfSize.x /= 2;
@@ -1446,7 +1446,7 @@ namespace BribeTro.PridaTia
                 // Indices
                 int indexStart = this.indexStart[index];
                 // Only submesh 0 is copied, as indexCount was computed from submesh 0 only.
-                int indexCount = (int)mesh.GetSubMesh(0).indexCount;
+                int indexCount = mesh.GetSubMesh(0).indexCount;
                 var dstIndices = outputMesh.GetIndexData<int>();
 
                 // Source indices are widened to 32 bits to fit the UInt32 output buffer.
