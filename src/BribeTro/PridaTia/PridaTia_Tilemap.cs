@@ -967,35 +967,35 @@ namespace BribeTro.PridaTia
                 theTileToEdit.usedMeshesIndices = usedMeshesIndices.ToArray();
                 theTileToEdit.meshRotation = meshRotation;
 
-                var meshOffsetHoop = Vector3.zero;
+                var finalMeshOffset = Vector3.zero;
                 // This keeps a Y-scaled mesh resting on the cell floor. For example,
                 // customMeshScale.y = 0.5 gives -0.5 * (1 - 0.5) = -0.25, and after scaling by
                 // cellSize.y = 0.75 the offset is -0.1875.
-                meshOffsetHoop.y = -0.5f * (1 - theTilePalette.tilesets[theTileToEdit.indexOfTileset]
+                finalMeshOffset.y = -0.5f * (1 - theTilePalette.tilesets[theTileToEdit.indexOfTileset]
                     .tiles[theTileToEdit.indexOfTileInTileset].customMeshScale.y);
-                meshOffsetHoop += meshOffset;
+                finalMeshOffset += meshOffset;
                 // Offsets are authored in cell units, so they are multiplied by cellSize to get
                 // world units.
-                meshOffsetHoop = Vector3.Scale(meshOffsetHoop, cellSize);
-                theTileToEdit.meshOffset = meshOffsetHoop;
+                finalMeshOffset = Vector3.Scale(finalMeshOffset, cellSize);
+                theTileToEdit.meshOffset = finalMeshOffset;
 
-                var meshScaleHoop = Vector3.one;
+                var finalMeshScale = Vector3.one;
                 // Each axis is stretched to the cell size only when the tile definition asks for
                 // it. Otherwise it stays 1 before the rule scale is applied.
-                meshScaleHoop.x = theTilePalette.tilesets[theTileToEdit.indexOfTileset]
+                finalMeshScale.x = theTilePalette.tilesets[theTileToEdit.indexOfTileset]
                     .tiles[theTileToEdit.indexOfTileInTileset].scaleMesh_XAxis
                     ? cellSize.x
                     : 1;
-                meshScaleHoop.y = theTilePalette.tilesets[theTileToEdit.indexOfTileset]
+                finalMeshScale.y = theTilePalette.tilesets[theTileToEdit.indexOfTileset]
                     .tiles[theTileToEdit.indexOfTileInTileset].scaleMesh_YAxis
                     ? cellSize.y
                     : 1;
-                meshScaleHoop.z = theTilePalette.tilesets[theTileToEdit.indexOfTileset]
+                finalMeshScale.z = theTilePalette.tilesets[theTileToEdit.indexOfTileset]
                     .tiles[theTileToEdit.indexOfTileInTileset].scaleMesh_ZAxis
                     ? cellSize.z
                     : 1;
-                meshScaleHoop = Vector3.Scale(meshScaleHoop, meshScale);
-                theTileToEdit.meshScale = meshScaleHoop;
+                finalMeshScale = Vector3.Scale(finalMeshScale, meshScale);
+                theTileToEdit.meshScale = finalMeshScale;
             }
         }
 
