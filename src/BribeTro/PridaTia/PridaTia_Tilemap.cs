@@ -1124,7 +1124,7 @@ namespace BribeTro.PridaTia
 
             var newMapSize = new Vector3Int(chunkMap.GetLength(0), chunkMap.GetLength(1), chunkMap.GetLength(2));
             var offset = Vector3Int.zero;
-            var newIndexInChunkMap = Vector3.zero;
+            var newWorldPosition = Vector3.zero;
 
             var result = false;
             // A chunk found at +X means the new slab lies below index 0. Old chunks shift up by
@@ -1134,7 +1134,7 @@ namespace BribeTro.PridaTia
                 result = true;
                 newMapSize.x++;
                 offset.x++;
-                newIndexInChunkMap.x = -scaledChunkSize.x;
+                newWorldPosition.x = -scaledChunkSize.x;
             }
             else if(checkChunk_negative_X is not null)
             {
@@ -1147,7 +1147,7 @@ namespace BribeTro.PridaTia
                 result = true;
                 newMapSize.y++;
                 offset.y++;
-                newIndexInChunkMap.y = -scaledChunkSize.y;
+                newWorldPosition.y = -scaledChunkSize.y;
             }
             else if(checkChunk_negative_Y is not null)
             {
@@ -1160,7 +1160,7 @@ namespace BribeTro.PridaTia
                 result = true;
                 newMapSize.z++;
                 offset.z++;
-                newIndexInChunkMap.z = -scaledChunkSize.z;
+                newWorldPosition.z = -scaledChunkSize.z;
             }
             else if(checkChunk_negative_Z is not null)
             {
@@ -1202,7 +1202,7 @@ namespace BribeTro.PridaTia
                     }
                 }
             }
-            chunkmapPosition += newIndexInChunkMap;
+            chunkmapPosition += newWorldPosition;
             pendingChunksToUpdate = pendingChunksToUpdate.ConvertAll(index => index + offset);
             
             var mapSizeX = chunkMap.GetLength(0);
