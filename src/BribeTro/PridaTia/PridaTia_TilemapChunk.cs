@@ -428,10 +428,10 @@ namespace BribeTro.PridaTia
         public Vector3Int GetTileIndexByPosition(Vector3 lookupPosition)
         {
             Vector3 halfCellSize = cellSize / 2;
-            Vector3 chunkSize = Vector3.Scale(unscaledChunkSize, cellSize) / 2;
-            float xIndex = Mathf.Floor((lookupPosition.x - worldPosition.x + chunkSize.x) / cellSize.x);
-            float yIndex = Mathf.Floor((lookupPosition.y - worldPosition.y + chunkSize.y + halfCellSize.y) / cellSize.y);
-            float zIndex = Mathf.Floor((lookupPosition.z - worldPosition.z + chunkSize.z) / cellSize.z);
+            Vector3 halfChunkSize = Vector3.Scale(unscaledChunkSize, cellSize) / 2;
+            float xIndex = Mathf.Floor((lookupPosition.x - worldPosition.x + halfChunkSize.x) / cellSize.x);
+            float yIndex = Mathf.Floor((lookupPosition.y - worldPosition.y + halfChunkSize.y + halfCellSize.y) / cellSize.y);
+            float zIndex = Mathf.Floor((lookupPosition.z - worldPosition.z + halfChunkSize.z) / cellSize.z);
 
             return new Vector3Int(Mathf.RoundToInt(xIndex), Mathf.RoundToInt(yIndex), Mathf.RoundToInt(zIndex));
         }
@@ -803,9 +803,9 @@ namespace BribeTro.PridaTia
                         if (meshLayerIndex == -1)
                         {
                             //Create
-                            PridaTia_ChunkLayer newChunk = new PridaTia_ChunkLayer();
-                            newChunk.layer = usedLayerInt;
-                            tempLayerList.Add(newChunk);
+                            PridaTia_ChunkLayer newLayer = new PridaTia_ChunkLayer();
+                            newLayer.layer = usedLayerInt;
+                            tempLayerList.Add(newLayer);
                             meshLayerIndex = tempLayerList.Count - 1;
                         }
 
@@ -1053,12 +1053,12 @@ namespace BribeTro.PridaTia
                         }
 
                         //Collider Handling
-                        if (CalculateIndividualTileCollider(currentTile, theTilemap, tilesetPalette, out Mesh[] destroyTheseMeshes_OnceDone, out Matrix4x4[] destroyTheseMatrices_OnceDone))
+                        if (CalculateIndividualTileCollider(currentTile, theTilemap, tilesetPalette, out Mesh[] tileColliderMeshes, out Matrix4x4[] tileColliderMatrices))
                         {
-                            for (int i = 0; i < destroyTheseMeshes_OnceDone.Length; i++)
+                            for (int i = 0; i < tileColliderMeshes.Length; i++)
                             {
-                                tempLayerList[meshLayerIndex].tempColliderMeshList.Add(destroyTheseMeshes_OnceDone[i]);
-                                tempLayerList[meshLayerIndex].tempColliderMeshMatricesList.Add(destroyTheseMatrices_OnceDone[i]);
+                                tempLayerList[meshLayerIndex].tempColliderMeshList.Add(tileColliderMeshes[i]);
+                                tempLayerList[meshLayerIndex].tempColliderMeshMatricesList.Add(tileColliderMatrices[i]);
                             }
                         }
 
