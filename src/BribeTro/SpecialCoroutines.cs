@@ -35,9 +35,9 @@ namespace BribeTro
             {
                 if (coroutines.Count == 0)
                 {
-                    var i = PlayerLoop.GetDefaultPlayerLoop();
-                    i.updateDelegate += Update;
-                    PlayerLoop.SetPlayerLoop(i);
+                    var playerLoop = PlayerLoop.GetDefaultPlayerLoop();
+                    playerLoop.updateDelegate += Update;
+                    PlayerLoop.SetPlayerLoop(playerLoop);
                 }
 
                 var newCoroutine = new Coroutine
@@ -87,18 +87,18 @@ namespace BribeTro
 
                 if (coroutines.Count == 0)
                 {
-                    var i = PlayerLoop.GetDefaultPlayerLoop();
-                    i.updateDelegate -= Update;
-                    PlayerLoop.SetPlayerLoop(i);
+                    var playerLoop = PlayerLoop.GetDefaultPlayerLoop();
+                    playerLoop.updateDelegate -= Update;
+                    PlayerLoop.SetPlayerLoop(playerLoop);
                 }
             }
 
             internal static void StopAll()
             {
                 coroutines.Clear();
-                var i = PlayerLoop.GetDefaultPlayerLoop();
-                i.updateDelegate -= Update;
-                PlayerLoop.SetPlayerLoop(i);
+                var playerLoop = PlayerLoop.GetDefaultPlayerLoop();
+                playerLoop.updateDelegate -= Update;
+                PlayerLoop.SetPlayerLoop(playerLoop);
             }
         }
 
