@@ -6,7 +6,7 @@ public class PlayerInteraction : BaseInteraction
     // Input
     protected InputAction interactAction;
 
-    // A2. Entry function. Points to the input.
+    // Entry function. Points to the input.
     protected override void Awake()
     {
         base.Awake();
@@ -27,7 +27,7 @@ public class PlayerInteraction : BaseInteraction
         }
     }
 
-    // A3. Activate/Deactivate.
+    // Activate/Deactivate.
     protected void OnEnable()
     {
         // Subscribing here and unsubscribing in OnDisable keeps callbacks matched across enable
@@ -40,7 +40,7 @@ public class PlayerInteraction : BaseInteraction
         if (interactAction != null) interactAction.performed -= PressedInteract;
     }
 
-    // A4. Callbacks.
+    // Callbacks.
     private void PressedInteract(InputAction.CallbackContext context)
     {
         Debug.Log($"[PlayerInteraction] Interact action performed");

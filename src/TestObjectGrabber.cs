@@ -5,7 +5,7 @@ public class TestObjectGrabber : MonoBehaviour
 {
     private void Awake()
     {
-        // A0. Service locator.
+        // Service locator.
         ServiceLocator.Initialize();
         ServiceLocator.Current.Register<ISpriteLoader>(new SpriteLoaderFromResources());
         ServiceLocator.Current.Register<ISpriteSheetService>(new SpriteSheetService());

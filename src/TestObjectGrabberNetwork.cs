@@ -10,7 +10,7 @@ public class TestObjectGrabberNetwork : NetworkBehaviour
         // Clears all saved PlayerPrefs on every scene load.
         PlayerPrefs.DeleteAll();
 
-        // A0. Service locator.
+        // Service locator.
         ServiceLocator.Initialize();
         ServiceLocator.Current.Register<ISpriteLoader>(new SpriteLoaderFromResources());
         ServiceLocator.Current.Register<ISpriteSheetService>(new SpriteSheetService());
@@ -31,7 +31,7 @@ public class TestObjectGrabberNetwork : NetworkBehaviour
 
     private void Start()
     {
-        // D1. Run Network.
+        // Run Network.
         INetworkService networkService = ServiceLocator.Get<INetworkService>();
         networkService.Initialize();
     }
