@@ -37,9 +37,8 @@ public class BillboardEffect : MonoBehaviour
             eulerAngle.z = 0f;
             transform.eulerAngles = eulerAngle;
         }
-        Vector3 pos = offsetAlongPlane;
         // Local position is overwritten every frame, so the object cannot be moved relative to its
         // parent by other means.
-        transform.localPosition = pos;
+        transform.localPosition = offsetAlongPlane;
     }
 }

@@ -28,9 +28,7 @@ public class ServiceLocator
             Debug.LogError($"[ServiceLocator] Tried to access service {typeof(T).Name} before ServiceLocator was initialized. Did you call ServiceLocator.Initialize()?");
             return default;
         }
-        T service = Current.GetService<T>();
-
-        return service;
+        return Current.GetService<T>();
     }
 
     // Get a registered service
@@ -53,8 +51,7 @@ public class ServiceLocator
 
     public static bool IsExist<T>(out T result) where T : IGameService
     {
-        bool exist = Current.IsServiceExist(out result);
-        return exist;
+        return Current.IsServiceExist(out result);
     }
 
     // Register a service

@@ -49,8 +49,7 @@ public partial class SpellCasterNetworked : NetworkBehaviour
   {
     // Guarded as well as the subscription, in case ownership changes after spawn.
     if (!IsOwner) return;
-    float strength = spell.strength;
-    NotifyServerOfSpellCastServerRpc(spell.spellType, strength);
+    NotifyServerOfSpellCastServerRpc(spell.spellType, spell.strength);
   }
 
   private void NotifyServerOfSpellHit(SpellCaster caster, BaseSpell spell, BaseEntity hitTarget)

@@ -32,7 +32,6 @@ public class TestObjectGrabberNetwork : NetworkBehaviour
     private void Start()
     {
         // Run Network.
-        INetworkService networkService = ServiceLocator.Get<INetworkService>();
-        networkService.Initialize();
+        ServiceLocator.Get<INetworkService>().Initialize();
     }
 }
