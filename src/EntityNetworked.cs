@@ -107,7 +107,7 @@ public class EntityNetworked : NetworkBehaviour
                         (byte)UnityEngine.Random.Range(64, 256),
                         (byte)UnityEngine.Random.Range(64, 256),
                         (byte)UnityEngine.Random.Range(64, 256),
-                        (byte)255
+                        255
                     )
                 };
             }
@@ -123,7 +123,7 @@ public class EntityNetworked : NetworkBehaviour
                         (byte)UnityEngine.Random.Range(64, 256),
                         (byte)UnityEngine.Random.Range(64, 256),
                         (byte)UnityEngine.Random.Range(64, 256),
-                        (byte)255
+                        255
                     )
                 };
             }

@@ -182,9 +182,9 @@ public class TestAppearance : MonoBehaviour
     private void SetRandomSprite()
     {
         Debug.Log("Setting random sprite");
-        // Only a ChibSprite takes SetSprite("random"); with any other ChibAnimated the button does
-        // nothing.
-        ChibSprite chibSprite = chibAnimated as ChibSprite;
+        // Every ChibAnimated is a ChibSprite, so the button does nothing only when none is
+        // assigned.
+        ChibSprite chibSprite = chibAnimated;
         if (chibSprite != null)
         {
             chibSprite.SetSprite("random");
