@@ -209,10 +209,10 @@ public class AiBaseBrain : MonoBehaviour
     }
 
     /// <summary>
-    /// Despite the name, only GameObject.Find is used, so this matches by name.
+    /// Only GameObject.Find is used, so this matches by name.
     /// </summary>
-    public void SetFollowTarget(string tagOrName) {
-        GameObject target = GameObject.Find(tagOrName);
+    public void SetFollowTarget(string objectName) {
+        GameObject target = GameObject.Find(objectName);
         if(target!=null) SetFollowTarget(target);
     }
     
