@@ -168,8 +168,7 @@ public class UiLeaderboard : MonoBehaviour
         var netObj = fighter.GetComponent<EntityNetworked>();
         if (netObj != null)
         {
-            var data = netObj.Data.Value;
-            return data.PlayerName.ToString();
+            return netObj.Data.Value.PlayerName.ToString();
         }
 
         return fighter.name;
